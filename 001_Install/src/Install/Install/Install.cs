@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using Microsoft.Win32;
+
+namespace Install
+{
+    public static class Install
+    {
+        static string softName = "";
+        public static int ClearUserAddins(string sName)
+        {
+            string keystr = string.Empty;
+            softName = sName;
+            GetRegistData(Registry.Users, ref keystr);
+            return 0;
+        }
+
+        private static void GetRegistData(RegistryKey pKey, ref string registData)
+        {
+            List<RegistryKey> l = new List<RegistryKey>();
+            RegistryKey KeyNew = null;
+            string[] subkeyNames = pKey.GetSubKeyNames();
+            foreach (string subKey in subkeyNames)
+            {
+                try
+                {
+                    KeyNew = pKey.OpenSubKey(subKey).OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Office").OpenSubKey("PowerPoint").OpenSubKey("Addins").OpenSubKey(softName);
+                }
+                catch
+                {
+                    KeyNew = null;
+                }
+                if (KeyNew != null)
+                {
+                    RegistryKey subKeyNew = pKey.OpenSubKey(subKey).OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Office").OpenSubKey("PowerPoint").OpenSubKey("Addins", true);
+                    l.Add(subKeyNew);
+                }
+            }
+            for (int i = 0; i < l.Count; i++)
+            {
+
+                l[i].DeleteSubKey(softName);
+            }
+        }
+
+    }
+}

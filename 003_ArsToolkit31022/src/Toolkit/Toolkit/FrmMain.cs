@@ -1,0 +1,699 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using System.Runtime.InteropServices;
+using System.Media;
+using System.Drawing.Drawing2D;
+using System.Diagnostics;
+using System.Reflection;
+
+using System.Linq;  
+ 
+using System.Windows.Forms;
+
+using LanriRo;
+using ProService;
+namespace ToolKit
+{
+    public partial class FrmMain : Form
+    {
+        private ComboBox cboLan;
+        private Label lblLan;
+        private ToolStripStatusLabel tssBaseConnect;
+        private ToolStripStatusLabel tssBaseChannel;
+        private ToolStripStatusLabel tssBaseSN;
+        private StatusStrip statusStripMain;
+        private ToolStripStatusLabel tssBaseIP;
+        private TabControl tabMain;
+        private TabPage tabBase;
+        private GroupBox grpMatchMode;
+        private RadioButton rbtMatchFree;
+        private RadioButton rbtMatchOff;
+        private RadioButton rbtMatchOn;
+        private GroupBox grpTCPSet;
+        private Label lblTcpGatewayAddressLB;
+        private Label lblTcpSubnetMaskLB;
+        private Label lblTcpIPAddressLB;
+        private Label lblTcpGatewayAddress;
+        private Label lblTcpSubnetMask;
+        private Label lblTcpIPAddress;
+        private GroupBox grpIDMode;
+        private RadioButton rbtSNKey;
+        private RadioButton rbtIDKey;
+        private GroupBox grpBaseSN;
+        private Label lblBaseSN;
+        private GroupBox grpBaseConnect;
+        private TextBox txtConnectIPAddress;
+        private Button btnDisConnect;
+        private Button btnConnect;
+        private RadioButton rbtConnectTCP;
+        private RadioButton rbtConnectUSB;
+        private GroupBox grpBaseChannel;
+        private NumericUpDown numEdit;
+        private Label lblBaseChannel;
+        private GroupBox grpBaseID;
+        private Label lblBaseID;
+        private TabPage tabKeypad;
+        private TabPage tabMatch;
+        private TabPage tabBaseBackup;
+        private GroupBox grpKeypadIDWrite;
+        private Label lblOffTimeSet;
+        private NumericUpDown numOffTimeSet;
+        private Label lblKeypadIDSet;
+        private NumericUpDown numKeypadIDSet;
+        private Button btnKeypadIDDown;
+        private Button btnKeypadIDUp;
+        private Button btnKeypadWriteStop;
+        private Button btnKeypadWriteStart;
+        private GroupBox grpKeypadInfo;
+        private Button btnKeypadPowerOff;
+        private DataGridView dgvKeypadInfo;
+        private Label lblKeypadIDRead;
+        private Label lblMatchCount;
+        private Label lblMatchCountLB;
+        private Button btnClearMatch;
+        private Button btnStopMatch;
+        private Button btnStartMatch;
+        private DataGridView dgvMatch;
+        private TextBox txtMatchCode;
+        private Button btnSetMatchCode;
+        private Button btnImportBase;
+        private TextBox txtBackupMsg;
+        private Button btnExportBase;
+        private TabPage tabWiFiSet;
+        private Label lblRouterPwdLB;
+        private Label lblRouterNameLB;
+        private GroupBox grpWiFiNamePwd;
+        private Label lblHelp;
+        private Label lblRouterPwd;
+        private Label lblRouterName;
+        private GroupBox grpKeypadPowerOff;
+        private TextBox txtEdit;
+        private ToolStripStatusLabel tssBaseType;
+        private DataGridViewTextBoxColumn colKeyParName;
+        private DataGridViewTextBoxColumn colKeyParValue;
+        private ToolStripStatusLabel tssBaseMAC;
+        private ToolStripStatusLabel tssBaseMatchCode;
+        private Button btnKeypadReadStop;
+        private Button btnKeypadReadStart;
+        private DataGridViewTextBoxColumn colTime;
+        private DataGridViewTextBoxColumn colKeyID;
+        private DataGridViewTextBoxColumn colHModel;
+        private DataGridViewTextBoxColumn colHVer;
+        private DataGridViewTextBoxColumn colSVer;
+        private DataGridViewTextBoxColumn colHSerial;
+        private TabPage tabBasicFeature;
+        private TextBox txtConnectBaseID;
+        private Label lblConnectBaseID;
+        private Label lblConnectIPAddress;
+        private GroupBox grpCommitMode;
+        private RadioButton rbtCommitModePressOK;
+        private RadioButton rbtCommitModeAuto;
+        private GroupBox grpBackLightMode;
+        private RadioButton rbtBackLightModeOn;
+        private RadioButton rbtBackLightModeOnSubmit;
+        private RadioButton rbtBackLightModeOnPress;
+        private RadioButton rbtBackLightModeOff;
+        private GroupBox grpBuzzerMode;
+        private RadioButton rbtBuzzerModeOn;
+        private RadioButton rbtBuzzerModeOff;
+        private GroupBox grpKeyOffTime;
+        private NumericUpDown numKeyOffTimeVal;
+        private RadioButton rbtKeyOffTimeDelay;
+        private RadioButton rbtKeyOffTimeNever;
+        private RadioButton rbtKeyOffTimeDefault;
+        private Label lblBaseConnState;
+        private GroupBox groupBox5;
+        private TabPage tabKeypadTest;
+        private GroupBox grpKeyReportMode;
+        private RadioButton rbtKeyReportModeOn;
+        private RadioButton rbtKeyReportModeOnVoting;
+        private RadioButton rbtKeyReportModeOnWait;
+        private RadioButton rbtKeyReportModeOff;
+        private Panel pnlBaseRadioButton;
+        private NotifyIcon notifyIcon;
+        private ContextMenuStrip menuMain;
+        private ToolStripMenuItem exitToolStripMenuItem;
+        private ToolStripMenuItem showToolStripMenuItem;
+        private TabPage tabOprate;
+        internal ListBox lstOprate;
+        private TabPage tabMultiChannel;
+        private GroupBox grpMultiChannel;
+        private NumericUpDown numMultiChannel4;
+        private Label lblMultiChannel4;
+        private NumericUpDown numMultiChannel3;
+        private Label lblMultiChannel3;
+        private NumericUpDown numMultiChannel2;
+        private Label lblMultiChannel2;
+        private NumericUpDown numMultiChannel1;
+        private Label lblMultiChannel1;
+        private NumericUpDown numMultiChannelCount;
+        private Label lblMultiChannelCount;
+        private Button btnMutiChannelSet;
+        private Button btnRestoreBase;
+        private GroupBox grpHomework;
+        private RadioButton rbtHomeworkOn;
+        private RadioButton rbtHomeworkOff;
+
+        private ProService.MyService Sev = null;
+        private Dictionary<string, object> DicSevRes = new Dictionary<string, object>();
+        private long OprateCount = 0;
+        private Dictionary<int, RadioButton> DicBaseRadioButton = new Dictionary<int, RadioButton>();
+        private bool IsAutoOneBase = false;
+        private System.Windows.Forms.Timer tmrDelayCmd = new System.Windows.Forms.Timer();
+        private System.Windows.Forms.Timer tmrDelayCmdHomework = null;
+        private List<Control> LstLanRemove = new List<Control>();
+        private Dictionary<int, LanriRo.BasePar> DicBaseConnectOK = new Dictionary<int, LanriRo.BasePar>();
+        private Stopwatch TmMatch = null;
+        private long MsMatchPre = 0;
+        private System.Windows.Forms.Timer tmrReConnect = new System.Windows.Forms.Timer();
+        private int ConnectState = 0;
+        private bool IsShowChannelSame = false;
+        private System.Windows.Forms.Timer TmrChannelSame = null;
+        private bool IDModeSupportSN = false;
+        private bool IDModeSupportID = true;
+        private bool IsLoading = false;
+        private bool IsReadPar = false;
+        private Dictionary<string, int> DicKeyParRow = new Dictionary<string, int>();
+        private System.Windows.Forms.Timer tmrHelp = new System.Windows.Forms.Timer();
+        private bool IsDisConnect = false;
+        private int KeypadReadWriteMode = 0;
+        private System.Windows.Forms.Timer tmrReadWriteKey = new System.Windows.Forms.Timer();
+        private int BaseBackupState = 0;
+        private FrmKeypadTest FmKeyTest = null;
+        private int PreSelTab = 0;
+        private System.ComponentModel.IContainer components = null;
+
+        public FrmMain()
+        {
+            InitializeComponent();
+        }
+       
+        [DllImport("user32.dll ", EntryPoint = "SetForegroundWindow")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetForegroundWindow();
+        /// <summary>
+        ///  判断是否启用匹配
+        /// </summary>
+        public void SetMatchEnabled() {
+            tabMatch.Enabled = Program.SupportMatch;
+        }
+        private void FrmMain_Shown(object sender, EventArgs e)
+        {
+            if (Program.RunBack)
+                this.Hide();
+            else
+                this.Activate();
+            this.Opacity=1;
+        }
+        private void InitLan() {
+            MyLanguage.InitLan(this, LstLanRemove, new LanText());
+            MyLanguage.InitLan(menuMain, null);
+            if (FmKeyTest !=null && !FmKeyTest.IsDisposed)
+                MyLanguage.InitLan(FmKeyTest);
+            ShowVersion();
+        }
+        private void APP_BaseCmdStatus(string BaseTag, int BaseCmd, int State)
+        {
+            string msg = DateTime.Now.ToString()+"  【APP_BaseCmdStatus】  BaseTag="+BaseTag+"  BaseCmd="+BaseCmd+"  State="+State;
+            lstOprate.Items.Insert(0,msg);
+            lstOprate.SelectedIndex = -1;
+        }
+      
+        /// <summary>
+        /// 服务端收到指令
+        /// </summary>
+        /// <param name="e"></param>
+        /// <param name="res"></param>
+        private void Sev_OnGetData(ProService.Param e, out ProService.Param res)
+        {
+            res = new ProService.Param();
+            if (e.Pa.ContainsKey("StopServer"))
+            {
+                Program.RunBack = false;
+                if (!this.Visible)
+                {
+                    this.Close();
+                    return;
+                }
+            }
+            if (e.Pa.ContainsKey("StartServer"))
+            {
+                Program.RunBack = true;
+            }
+            res.Pa.Add("BaseConnectOkIDs", Program.SDK.BaseConnectOkIDs());
+            if (this.DicSevRes.Count > 0)
+            {
+                foreach (KeyValuePair<string, object> kp in this.DicSevRes)
+                    res.Pa.Add(kp.Key,kp.Value);
+                this.DicSevRes.Clear();
+            }
+
+            if (e.Pa.ContainsKey("ShowToolKit"))
+            {
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    ShowForm();
+                }));
+            }
+            if (e.Pa.ContainsKey("GetRequestPress"))
+            {
+                Dictionary<string, string> dic = Program.SDK.GetRequestPress();
+                if (dic.Count > 0)
+                    res.Pa.Add("GetRequestPress", ProService.MyService.SerializeObj(dic));
+            }
+            if (e.Pa.ContainsKey("EnableRequest"))
+            {
+                Program.SDK.Request.Enabled =e.Pa["EnableRequest"].ToString() == "1";
+            }
+            if (e.Pa.ContainsKey("StartVote")) // 设置状态
+            {
+                this.Invoke(new MethodInvoker(delegate()
+                {
+                    StartVote();
+                }));
+            }
+            if (e.Pa.ContainsKey("GetKeyPress"))
+            {
+                Dictionary<string, LanriRo.KeyData> dic = Program.SDK.GetKeyPress();
+                if (dic.Count > 0)
+                    res.Pa.Add("GetKeyPress", ProService.MyService.SerializeObj(dic));
+            }
+        }
+        /// <summary>
+        /// 指定的基座已经被应用程序使用，提示用户先退出使用此基座上的引用程序后，再确定是否连接此基座
+        /// </summary>
+        /// <param name="BaseUsedByApp">引用程序的工作目录+应用程序主程序名称+进程ID</param>
+        /// <param name="isReTry">是否要重试连接</param>
+        private void SDK_OnBeforReTryConnecEvt(string BaseUsedByApp, out bool isReTry)
+        {
+            isReTry = MessageBox.Show(LanText.BaseUsedByApp + "\r\n" + BaseUsedByApp, "", MessageBoxButtons.RetryCancel) == DialogResult.Retry;
+        }
+        private void SetCboLanFont()
+        {
+            cboLan.Font=Program.TryGetFont(cboLan.Font,new string[] { "Arial Unicode MS", "MS PGothic", "Calibri" });
+            lblLan.Font = cboLan.Font;
+        }
+
+        /// <summary>
+        /// 创建基座RadioButton按钮
+        /// </summary>
+        private void InitBaseRadioButton(string BaseIDs)
+        {
+            List<int> lstBase = LanriRo.MyNumList.GetNumRange(BaseIDs,  MaxBaseCount);
+
+            if (lstBase.Count > 0)
+            {
+                lstBase = lstBase.OrderBy(o => o).ToList();
+                this.IsAutoOneBase = false;
+            }
+            else
+            {
+                lstBase.Add(0);
+                this.IsAutoOneBase = true;
+            }
+            foreach (KeyValuePair<int, RadioButton> kp in DicBaseRadioButton)
+            {
+                kp.Value.CheckedChanged -= new EventHandler(BaseRadioButton_CheckedChanged);
+                pnlBaseRadioButton.Controls.Remove(kp.Value);
+            }
+            DicBaseRadioButton.Clear();
+            int index = 1;
+            RadioButton rbt;
+            
+            foreach (int id in lstBase)
+            {
+                rbt = new RadioButton();
+                pnlBaseRadioButton.Controls.Add(rbt);
+
+                if (id > 0)
+                    rbt.Text = id + "";
+                else
+                    rbt.Text = "?";
+
+                rbt.Tag = id;
+                rbt.AutoSize = true;
+                rbt.CheckAlign = System.Drawing.ContentAlignment.MiddleLeft;
+                rbt.Font = new System.Drawing.Font(rbt.Font.Name, 12F, System.Drawing.FontStyle.Bold);
+                rbt.ForeColor = System.Drawing.Color.FromArgb(0,125,0);
+                DicBaseRadioButton.Add(id, rbt);
+                rbt.Top = this.lblBaseConnState.Top-4;
+                rbt.Left = 48 * (index - 1);
+                rbt.Visible = true;
+                rbt.CheckedChanged +=new EventHandler(BaseRadioButton_CheckedChanged);
+                SetBaseRadioButtonState(id,false);
+                index++;
+            }
+        }
+        /// <summary>
+        /// 设置基座按钮颜色
+        /// </summary>
+        /// <param name="BaseID"></param>
+        /// <param name="IsConnect"></param>
+        private void SetBaseRadioButtonState(int BaseID,bool IsConnect) {
+
+            if (IsAutoOneBase && DicBaseRadioButton.Count==1)
+            {
+                KeyValuePair<int, RadioButton> kp = DicBaseRadioButton.First();
+                
+                DicBaseRadioButton.Remove(kp.Key);
+                DicBaseRadioButton.Add(BaseID, kp.Value); 
+                kp.Value.Text = BaseID >0 ? BaseID + "" : "?";
+                kp.Value.Tag = BaseID;
+            }
+
+            if (DicBaseRadioButton.ContainsKey(BaseID)){
+                DicBaseRadioButton[BaseID].ForeColor = IsConnect ? System.Drawing.Color.Green : System.Drawing.Color.Red;
+            }
+        }
+        private void SelectBaseRadioButton() {
+            if (DicBaseRadioButton.Count < 1)
+                return;
+            foreach (KeyValuePair<int, RadioButton> kp in DicBaseRadioButton) {
+                if (kp.Value.Checked) {
+                    BaseRadioButton_CheckedChanged(kp.Value, null);
+                    return;
+                }
+                
+            }
+
+            KeyValuePair<int, RadioButton> kp1;
+            try
+            {
+                kp1 = DicBaseRadioButton.First(o => o.Value.Enabled);
+                kp1.Value.Checked = true;
+            }
+            catch { 
+            }
+            
+        }
+        private void BaseRadioButton_CheckedChanged(object sender, EventArgs e) {
+            RadioButton rbt = sender as RadioButton;
+            if (rbt.Checked) {
+                int id = (int)(sender as RadioButton).Tag;
+                if (DicBaseConnectOK.ContainsKey(id)){ 
+                    tmrDelayCmd.Start();//延时执行查询参数
+                }
+                if (IsDisConnect) ShowTssBaseConnect(0); else if (DicBaseConnectOK.ContainsKey(id)) ShowTssBaseConnect(1); else ShowTssBaseConnect(-1);
+                ClearBaseInfo(tssBaseConnect.Text);
+            }
+        }
+        private void tmrDelayCmd_Tick(object sender, EventArgs e) {
+            tmrDelayCmd.Stop();
+            this.IsReadPar = true;
+            int id = GetSelectBaseRadioButton();
+            Program.SDK.BaseMng.GetConfig(id);
+            Program.SDK.BaseMng.GetBasicFeature(id);
+            Program.SDK.BaseMng.GetModelInfo(id);
+            Program.SDK.BaseMng.GetBaseMatchCode(id);
+            Program.SDK.BaseMng.GetAddConfig(id);
+            if(tmrDelayCmdHomework==null){
+                tmrDelayCmdHomework = new System.Windows.Forms.Timer();
+                tmrDelayCmdHomework.Tick +=new EventHandler(tmrDelayCmdHomework_Tick);    
+                }
+                tmrDelayCmdHomework.Interval = 300;
+                tmrDelayCmdHomework.Enabled = true;
+        }
+        private void tmrDelayCmdHomework_Tick(object sender, EventArgs e)
+        {
+            tmrDelayCmdHomework.Stop();
+            int id = GetSelectBaseRadioButton();
+            Program.SDK.BaseMng.GetEnabledHomework(id);
+        }
+        private void SDK_OnReTryConnectEvt()
+        {
+            btnConnect_Click(null, null);
+        }
+
+
+
+     
+
+        private void ShowVersion()
+        {
+            this.Text = Application.ProductName + "  V" + Application.ProductVersion;
+        }
+        private void cboLan_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (this.IsLoading)
+                return;
+            MyLanguage.LanCfg.SelectLanName = cboLan.Text;
+            MyLanguage.SaveLanCfg();
+            InitLan();
+            ShowVersion();
+            UpdateLan();
+       }
+        private void BuildLan() { 
+        }
+        /// <summary>
+        /// 关窗体结束服务
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void FrmMain_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            StopCmd("");
+            ProService.MyService.CloseService();
+            Program.Delay(100);
+        }
+
+        private void tabMain_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (tabMain.TabPages[tabMain.SelectedIndex].Name != tabMatch.Name)
+            { 
+                
+            }
+        }
+        private bool IsSelectRadioBaseID(int BaseID)
+        {
+            return DicBaseRadioButton.ContainsKey(BaseID) && DicBaseRadioButton[BaseID].Checked;
+        }
+        private void SDK_OnBaseConnect(LanriRo.BasePar par)
+        {
+            if (par.BaseState == 1)
+            {
+                Program.SDK.SignIn.StopBackgroundSignIn();
+                if (par.BaseID > 0)
+                {
+                    if (!this.DicBaseConnectOK.ContainsKey(par.BaseID)) DicBaseConnectOK.Add(par.BaseID, par);
+                    SetBaseRadioButtonState(par.BaseID,true);
+                    SelectBaseRadioButton();
+                    if (IsSelectRadioBaseID(par.BaseID))
+                    {
+                        ShowTssBaseConnect(1);
+                    }
+                    if (rbtConnectTCP.Checked)
+                        tssBaseConnect.Text+="(" + rbtConnectTCP.Text + ")";
+                    else
+                        tssBaseConnect.Text+="(" + rbtConnectUSB.Text + ")";
+                    tssBaseConnect.Text += "  ";
+                }
+            }
+            else
+            {
+                if (par.BaseState == -3 || this.IsDisConnect)
+                {
+                    DicBaseConnectOK.Clear();
+                    if (IsAutoOneBase) {
+                        SetBaseRadioButtonState(0, false);
+                    }
+                    else {
+                     List<int> lstIDs=DicBaseRadioButton.Keys.ToList();
+                        foreach (int id in lstIDs) {
+                            SetBaseRadioButtonState(id, false);
+                        }
+                    }
+                }
+                else if (par.BaseID > 0)
+                {
+                    if (DicBaseConnectOK.ContainsKey(par.BaseID)) DicBaseConnectOK.Remove(par.BaseID);
+                    SetBaseRadioButtonState(par.BaseID, false);
+                }
+                if (IsDisConnect)
+                {
+                    ClearBaseInfo(LanText.ConnectIsColse);
+                    ShowTssBaseConnect(0);
+                    StopCmd("");
+                }
+                else {
+                    if (IsSelectRadioBaseID(par.BaseID))
+                    {
+                        ShowTssBaseConnect(-1);
+                        ClearBaseInfo(LanText.ConnectIsLost);
+                    }
+                    if (DicBaseConnectOK.Count < 1)
+                    {
+                        ShowTssBaseConnect(-1);
+                        StopCmd(LanText.ConnectIsColse);
+                    }
+                }               
+               
+            }
+        }
+        private void ShowMatchCount() {
+            lblMatchCount.Text = dgvMatch.Rows.Count.ToString();
+        }
+        private void ClearMatchRow() {
+            dgvMatch.Rows.Clear();
+            ShowMatchCount();
+        }
+        private DataGridViewRow FindMatchRow(string key) {
+            DataGridViewRow row = null;
+            foreach (DataGridViewRow r in dgvMatch.Rows) {
+                if (r.Tag.ToString() == key) {
+                    row = dgvMatch.Rows[r.Index];
+                    
+                    break;
+                }
+            }
+            return row;
+        }
+        private void BaseMng_MatchStatusEx(int KeyID, int HModel, string HVer, string SVer, string HSerial)
+        {
+            try
+            {
+                string guid = "";
+                if (TmMatch == null)             TmMatch = Stopwatch.StartNew();
+                
+                long ms = this.TmMatch.ElapsedMilliseconds;
+
+                if (HModel == 17)
+                {
+                    if (!(ms - this.MsMatchPre < 200))
+                        MsMatchPre = ms;
+                    guid += "_" + MsMatchPre;
+                }
+                else
+                    guid += KeyID + "_" + HModel + "_" +  HVer + "_" + SVer + "_" + HSerial;
+
+                DataGridViewRow row = FindMatchRow(guid);
+                if (row == null)
+                {
+                    int index = dgvMatch.Rows.Add();
+                    row = dgvMatch.Rows[index];
+                    row.Tag = guid;
+                }
+                row.Selected = true;
+                dgvMatch.CurrentCell = row.Cells[0];
+                row.Cells["colTime"].Value = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff");
+                row.Cells["colKeyID"].Value = KeyID > 0 ? KeyID + "" : "";
+                row.Cells["colHModel"].Value = HModel;
+                row.Cells["colHVer"].Value = HVer;
+                row.Cells["colSVer"].Value = SVer;
+                row.Cells["colHSerial"].Value = HSerial;
+                ShowMatchCount();
+            }
+            catch (Exception ex)
+            {
+                string s = ex.ToString();
+                MessageBox.Show(s);
+            }
+        }
+        private void BaseMng_MatchStatus(int KeyID, int HModel, int HVer, int SVer, string HSerial)
+        {
+            BaseMng_MatchStatusEx(KeyID,HModel,HVer.ToString(),SVer.ToString(),HSerial);
+        }
+        private void BaseMng_MatchStatusPwd(string KeySN, int HModel, string HVer, string SVer, string Pwd)
+        {
+            BaseMng_MatchStatusEx(0, HModel, HVer, SVer, KeySN);
+        }
+        // 服务端发送，停止投票
+        public void StopVoteServer()
+        {
+            if (Program.SDK.VoteStart){
+                Program.SDK.VoteStart = false;
+                this.DicSevRes.Add("VoteStop", "");
+            }
+        }        
+        public void StopMainCmd() {
+            StopVoteServer();
+            if (tmrReadWriteKey.Enabled)
+                this.StartKeypadReadWrite(KingArsSDK.BaseManager.GetKeyPar.None);
+            if (!btnStartMatch.Enabled)
+                StartMatch(false);
+        }
+        public void StopCmd(string connectErrMsg="")
+        {
+            bool IsDisAbleReadWriteMatch = false;
+            StopVoteServer();
+            bool IsKeyReadWrite = false;
+
+          
+            if (FmKeyTest != null && !FmKeyTest.IsDisposed )
+            {
+                IsKeyReadWrite = this.FmKeyTest.IsStartTest;
+                this.FmKeyTest.StopTest();
+            }
+            if(connectErrMsg.Length>0)
+                IsDisAbleReadWriteMatch = !(!tmrReadWriteKey.Enabled && this.btnStartMatch.Enabled) || IsKeyReadWrite;
+            if (tmrReadWriteKey.Enabled)
+                this.StartKeypadReadWrite(KingArsSDK.BaseManager.GetKeyPar.None);
+            if (!btnStartMatch.Enabled)
+                StartMatch(false);
+        }
+        public  bool IsNotConnetMsg( bool showMsg=true,bool beAllBase=false)
+        {
+            bool IsNoConnet = false;
+            if (beAllBase)
+                IsNoConnet = this.DicBaseConnectOK.Count < 1;
+            else
+                IsNoConnet = !grpBaseID.Enabled;
+            if (IsNoConnet)
+            {
+                StopCmd("");
+                if(showMsg)
+                    MessageBox.Show(LanText.MsgBaseNotConnect);
+            }
+            return IsNoConnet;
+        }
+       
+       
+        private void TmrReConnect_Tick(object sender, EventArgs e)
+        {
+            tmrReConnect.Enabled = false;
+        }
+        private void UpdateLan() {
+            ShowTssBaseConnect(this.ConnectState);
+            if (this.ConnectState == 1)
+            {
+            ShowTssBaseChannel();
+            ShowTssMatchCode();
+            ShowTssHSerial();
+            ShowTssTcpIPAddress();
+            ShowTssTcpMACAddress();
+            }
+            ShowRbtSNKeyText();
+            if (grpTCPSet.Enabled)
+            {
+                grpTCPSet.Text = MyLanguage.ReadString(this.Name, "grpTCPSet", grpTCPSet.Text);
+            }
+            else
+                grpTCPSet.Text = MyLanguage.ReadString(this.Name, "grpTCPSet", grpTCPSet.Text) + LanText.FunctionNotSupport;
+            string colKeyParName="colKeyParName";
+            int row;
+            foreach (KeyValuePair<string, int> kp in this.DicKeyParRow)
+            {
+                row = kp.Value ;
+                if (kp.Key == "KeyID")
+                    this.dgvKeypadInfo.Rows[row].Cells[colKeyParName].Value =LanText.KeyInfoKeyID;
+                if (kp.Key == "HSerial")
+                    this.dgvKeypadInfo.Rows[row].Cells[colKeyParName].Value = LanText.KeyInfoHSerial;
+                if (kp.Key == "OffTime")
+                    this.dgvKeypadInfo.Rows[row].Cells[colKeyParName].Value = LanText.KeyInfoOffTime;
+                if (kp.Key == "HModel")
+                    this.dgvKeypadInfo.Rows[row].Cells[colKeyParName].Value =  LanText.KeyInfoHModel;
+                if (kp.Key == "HVer")
+                    this.dgvKeypadInfo.Rows[row].Cells[colKeyParName].Value =  LanText.KeyInfoHVer;
+                if (kp.Key == "SVer")
+                    this.dgvKeypadInfo.Rows[row].Cells[colKeyParName].Value = LanText.KeyInfoSVer;                    
+            }
+            ShowBaseBackupInfo(this.BaseBackupState, this.txtBackupMsg.Tag.ToString());
+        }
+        
+     
+
+    }
+}
