@@ -78,8 +78,6 @@ namespace ProService
 
                 System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(Ipc, false);
 
-                System.Runtime.Remoting.RemotingConfiguration.RegisterWellKnownServiceType(typeof(MyService), "name", System.Runtime.Remoting.WellKnownObjectMode.Singleton);
-
                 rg = new MyService();
 
                 System.Runtime.Remoting.ObjRef refOnjects = System.Runtime.Remoting.RemotingServices.Marshal(rg, Ipc.ChannelName);
