@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.Remoting;
 using Microsoft.Win32;
 using ProService;
 using Xunit;
@@ -15,28 +14,34 @@ namespace Tests
         [Fact]
         public void ServiceRequestReachesTheHandlerAcrossIpc()
         {
-            string name = "PartsTest" + Guid.NewGuid().ToString("N");
-            MyService sev = MyService.OpenService(name);
+            // remoting channels are per AppDomain: ToolKit's tests open theirs in the default one
+            AppDomain domain = AppDomain.CreateDomain("Service", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                sev.OnGetData += (Param e, out Param res) =>
-                {
-                    res = new Param();
-                    res.Pa["Echo"] = MyService.SerializeObj(e);
-                };
-                Param p = new Param();
-                p.Pa["StartVote"] = "Choices";
-                p.Pa["ChoicesCount"] = 4;
-                Param r = MyService.GetService(name).Request(p);
-                Param back = MyService.DeserializeObj<Param>((string)r.Pa["Echo"]);
-                Assert.Equal("Choices", back.Pa["StartVote"]);
-                Assert.Equal(4, back.Pa["ChoicesCount"]);
+                domain.DoCallBack(RoundTrip);
+                Assert.Equal("Choices,4", domain.GetData("Reply"));
             }
             finally
             {
-                RemotingServices.Disconnect(sev);
-                MyService.CloseService();
+                AppDomain.Unload(domain);
             }
+        }
+
+        static void RoundTrip()
+        {
+            string name = "PartsTest" + Guid.NewGuid().ToString("N");
+            MyService sev = MyService.OpenService(name);
+            sev.OnGetData += (Param e, out Param res) =>
+            {
+                res = new Param();
+                res.Pa["Echo"] = MyService.SerializeObj(e);
+            };
+            Param p = new Param();
+            p.Pa["StartVote"] = "Choices";
+            p.Pa["ChoicesCount"] = 4;
+            Param back = MyService.DeserializeObj<Param>((string)MyService.GetService(name).Request(p).Pa["Echo"]);
+            AppDomain.CurrentDomain.SetData("Reply", back.Pa["StartVote"] + "," + back.Pa["ChoicesCount"]);
+            MyService.CloseService();
         }
 
         [Fact]

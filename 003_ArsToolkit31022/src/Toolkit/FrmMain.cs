@@ -5,9 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 
-using ToolKit.Module;
 using ToolKit.Properties;
-using ToolKit.PublicClass;
 
 namespace ToolKit
 {

@@ -12,7 +12,7 @@ namespace LanriRo
     {
         static XmlDocument xmlDoc = null;
         static XmlDocument xmlDocDef = null;
-        public static string DirLan = new DirectoryInfo(System.Windows.Forms.Application.StartupPath).FullName + "\\Language\\";
+        public static string DirLan = new DirectoryInfo(System.Windows.Forms.Application.StartupPath).FullName + "/Language/";
         public static string FileLanCfg = DirLan + "Config.xml";
         public static LanConfig LanCfg = null;
 

@@ -12,7 +12,7 @@ namespace ToolKit
         public static int MaxBaseCount = 12;
         void Commit(string param)
         {
-            Param p = Param.Load(param, true);
+            Param p = MyService.DeserializeObj<Param>(param);
             bool isOprate = false;
             string cmd = p.Pa["StartVote"] + "";
             switch (cmd)

@@ -273,7 +273,7 @@ namespace ToolKit
             {
                 this.Invoke(new MethodInvoker(delegate()
                 {
-                    StartVote();
+                    Commit(ProService.MyService.SerializeObj(e));
                 }));
             }
             if (e.Pa.ContainsKey("GetKeyPress"))
@@ -336,6 +336,7 @@ namespace ToolKit
 
                 rbt.Tag = id;
                 rbt.AutoSize = true;
+                rbt.Width = 46;//Mono 的 AutoSize 只增不减，默认宽度会盖住后面的按钮
                 rbt.CheckAlign = System.Drawing.ContentAlignment.MiddleLeft;
                 rbt.Font = new System.Drawing.Font(rbt.Font.Name, 12F, System.Drawing.FontStyle.Bold);
                 rbt.ForeColor = System.Drawing.Color.FromArgb(0,125,0);
@@ -611,7 +612,7 @@ namespace ToolKit
         public void StopMainCmd() {
             StopVoteServer();
             if (tmrReadWriteKey.Enabled)
-                this.StartKeypadReadWrite(KingArsSDK.BaseManager.GetKeyPar.None);
+                this.StartKeypadReadWrite(0);
             if (!btnStartMatch.Enabled)
                 StartMatch(false);
         }
@@ -630,7 +631,7 @@ namespace ToolKit
             if(connectErrMsg.Length>0)
                 IsDisAbleReadWriteMatch = !(!tmrReadWriteKey.Enabled && this.btnStartMatch.Enabled) || IsKeyReadWrite;
             if (tmrReadWriteKey.Enabled)
-                this.StartKeypadReadWrite(KingArsSDK.BaseManager.GetKeyPar.None);
+                this.StartKeypadReadWrite(0);
             if (!btnStartMatch.Enabled)
                 StartMatch(false);
         }
@@ -655,6 +656,154 @@ namespace ToolKit
         {
             tmrReConnect.Enabled = false;
         }
+        private void FrmMain_Load(object sender, EventArgs e)
+        {
+            this.IsLoading = true;
+            MyLanguage.LoadLanCfg();
+            foreach (LanData data in MyLanguage.LanCfg.ListLan) cboLan.Items.Add(data.LanName);
+            cboLan.SelectedItem = MyLanguage.LanCfg.SelectLanName;
+            SetCboLanFont();
+            InitLan();
+            foreach (string key in new string[] { "KeyID", "HSerial", "OffTime", "HModel", "HVer", "SVer" })
+                DicKeyParRow.Add(key, dgvKeypadInfo.Rows.Add());
+            ShowBaseBackupInfo(0, "");
+            UpdateLan();
+
+            rbtConnectTCP.Checked = Properties.Settings.Default.BaseConnectMode == 2;
+            rbtConnectUSB.Checked = !rbtConnectTCP.Checked;
+            txtConnectIPAddress.Text = Properties.Settings.Default.BaseConnectIPAdd;
+            txtConnectBaseID.Text = Properties.Settings.Default.BaseConnectID;
+
+            lblBaseChannel.DoubleClick += new EventHandler(lblBaseChannel_DoubleClick);
+            lblTcpIPAddress.DoubleClick += new EventHandler(lblIPAddress_DoubleClick);
+            lblTcpSubnetMask.DoubleClick += new EventHandler(lblSubnetMask_DoubleClick);
+            lblTcpGatewayAddress.DoubleClick += new EventHandler(lblGatewayAddress_DoubleClick);
+            lblRouterName.DoubleClick += new EventHandler(lblRouterName_DoubleClick);
+            lblRouterPwd.DoubleClick += new EventHandler(lblRouterPwd_DoubleClick);
+            tmrDelayCmd.Interval = 300;
+            tmrDelayCmd.Tick += new EventHandler(tmrDelayCmd_Tick);
+            tmrReadWriteKey.Tick += new EventHandler(TmrReadWriteKey_Tick);
+            tmrReConnect.Tick += new EventHandler(TmrReConnect_Tick);
+            Program.SDK.OnBaseConnect += SDK_OnBaseConnect;
+            Program.SDK.OnReTryConnectEvt += SDK_OnReTryConnectEvt;
+            Program.SDK.OnBeforReTryConnecEvt += SDK_OnBeforReTryConnecEvt;
+            Program.SDK.BaseMng.MatchStatus += BaseMng_MatchStatus;
+            Program.SDK.BaseMng.MatchStatusEx += BaseMng_MatchStatusEx;
+            Program.SDK.BaseMng.MatchStatusPwd += BaseMng_MatchStatusPwd;
+            Program.SDK.BaseConn.BaseCmdStatus += APP_BaseCmdStatus;
+
+            Sev = ProService.MyService.OpenService("ToolKit");
+            if (Sev != null) Sev.OnGetData += Sev_OnGetData;
+            SetMatchEnabled();
+            this.IsLoading = false;
+            btnConnect_Click(null, null);
+        }
+        /// <summary>
+        /// 选中的基座ID，无选中时为0
+        /// </summary>
+        private int GetSelectBaseRadioButton()
+        {
+            foreach (KeyValuePair<int, RadioButton> kp in DicBaseRadioButton)
+                if (kp.Value.Checked) return kp.Key;
+            return 0;
+        }
+        /// <summary>
+        /// 选中的已连接基座的参数，未连接时为 null
+        /// </summary>
+        private BasePar GetBaseValShow()
+        {
+            BasePar o = null;
+            DicBaseConnectOK.TryGetValue(GetSelectBaseRadioButton(), out o);
+            return o;
+        }
+        /// <summary>
+        /// 状态栏显示连接状态 1-已连接 2-正在连接 0-已关闭 -1-未连接，并启用/禁用基站的设置框
+        /// </summary>
+        private void ShowTssBaseConnect(int state)
+        {
+            this.ConnectState = state;
+            if (state == 1) tssBaseConnect.Text = LanText.TxtHeadBase + GetSelectBaseRadioButton() + LanText.TxtFootIsConnect;
+            else if (state == 2) tssBaseConnect.Text = LanText.BaseIsConnecting;
+            else if (state == 0) tssBaseConnect.Text = LanText.ConnectIsColse;
+            else tssBaseConnect.Text = LanText.MsgBaseNotConnect.Trim();
+            tssBaseConnect.ForeColor = state == 1 ? System.Drawing.Color.Green : System.Drawing.Color.Red;
+            foreach (Control c in new Control[] { grpBaseID, grpBaseChannel, grpBaseSN, grpMatchMode, grpIDMode, grpKeyReportMode, grpKeyOffTime, grpBackLightMode, grpBuzzerMode, grpCommitMode, grpHomework })
+                c.Enabled = state == 1;
+        }
+        /// <summary>
+        /// 清除显示的基站信息，isShowMsg 时状态栏显示 msg
+        /// </summary>
+        private void ClearBaseInfo(string msg, bool isShowMsg = true)
+        {
+            foreach (Label lbl in new Label[] { lblBaseID, lblBaseChannel, lblBaseSN, lblTcpIPAddress, lblTcpSubnetMask, lblTcpGatewayAddress, lblRouterName, lblRouterPwd })
+                lbl.Text = "";
+            foreach (ToolStripStatusLabel tss in new ToolStripStatusLabel[] { tssBaseChannel, tssBaseType, tssBaseSN, tssBaseMatchCode, tssBaseIP, tssBaseMAC })
+                tss.Text = "";
+            if (isShowMsg) tssBaseConnect.Text = msg;
+        }
+        private void ShowTssBaseChannel()
+        {
+            BasePar o = GetBaseValShow();
+            tssBaseChannel.Text = o == null ? "" : LanText.tssBaseChannel + o.BaseChannel;
+        }
+        private void ShowTssMatchCode()
+        {
+            BasePar o = GetBaseValShow();
+            tssBaseMatchCode.Text = o == null ? "" : LanText.tssBaseMatchCode + o.MatchCode;
+        }
+        private void ShowTssHSerial()
+        {
+            BasePar o = GetBaseValShow();
+            tssBaseSN.Text = o == null ? "" : LanText.tssBaseSN + o.HSerial;
+        }
+        private void ShowTssTcpIPAddress()
+        {
+            BasePar o = GetBaseValShow();
+            tssBaseIP.Text = o == null ? "" : LanText.tssBaseIP + o.TcpIPAddress;
+        }
+        private void ShowTssTcpMACAddress()
+        {
+            BasePar o = GetBaseValShow();
+            tssBaseMAC.Text = o == null ? "" : LanText.tssBaseMAC + o.TcpMACAddress;
+        }
+        /// <summary>
+        /// 键盘识别模式：基站型号不支持的模式不可选
+        /// </summary>
+        private void ShowRbtSNKeyText()
+        {
+            rbtSNKey.Enabled = IDModeSupportSN;
+            rbtIDKey.Enabled = IDModeSupportID;
+            rbtSNKey.Text = MyLanguage.ReadString(this.Name, "rbtSNKey", rbtSNKey.Text) + (IDModeSupportSN ? "" : LanText.FunctionNotSupport);
+        }
+        /// <summary>
+        /// 双击修改：在 lbl 上显示编辑框，组标题提示回车确定
+        /// </summary>
+        private void ShowEdit(Control edit, GroupBox grp, Label lbl)
+        {
+            if (IsNotConnetMsg()) return;
+            grp.Controls.Add(edit);
+            edit.Tag = lbl;
+            edit.Location = new System.Drawing.Point(lbl.Left + (lbl.Width - edit.Width) / 2, lbl.Top + (lbl.Height - edit.Height) / 2);
+            edit.Visible = true;
+            edit.BringToFront();
+            edit.Focus();
+            grp.Text = grp.Tag + LanText.EditInfoEnd;
+        }
+        private void ShowEditNum(GroupBox grp, Label lbl)
+        {
+            int v;
+            int.TryParse(lbl.Text, out v);
+            numEdit.Value = Math.Max(numEdit.Minimum, Math.Min(numEdit.Maximum, v));
+            ShowEdit(numEdit, grp, lbl);
+        }
+        private void ShowEditTxt(GroupBox grp, Label lbl)
+        {
+            txtEdit.Text = lbl.Text;
+            txtEdit.Width = Math.Max(160, lbl.Width);
+            ShowEdit(txtEdit, grp, lbl);
+            txtEdit.SelectAll();
+        }
+
         private void UpdateLan() {
             ShowTssBaseConnect(this.ConnectState);
             if (this.ConnectState == 1)

@@ -90,6 +90,52 @@ namespace LanriRo
         public TorteNix.Request Request;//无线举手
         public TorteNix.Election Election;//选举投票
 
+        public MySDK()
+        {
+            BaseConn = new TorteNix.BaseConnection();
+            BaseMng = new TorteNix.BaseManage();
+            KeyMng = new TorteNix.KeypadManage();
+            HardTest = new TorteNix.HardwareTest();
+            SignIn = new TorteNix.SignIn();
+            Choices = new TorteNix.Choices();
+            Vote = new TorteNix.Vote();
+            TrueFalse = new TorteNix.TrueFalse();
+            Sequence = new TorteNix.Sequence();
+            Number = new TorteNix.Number();
+            RushAnswer = new TorteNix.RushAnswer();
+            Cloze = new TorteNix.Cloze();
+            Request = new TorteNix.Request();
+            Election = new TorteNix.Election();
+
+            BaseConn.BaseOnLine += BaseConn_BaseOnLine;
+            SignIn.KeyStatusSN += SignIn_KeyStatusSN;
+            SignIn.KeyStatus += SignIn_KeyStatus;
+            SignIn.KeyStatusUID += SignIn_KeyStatusUID;
+            SignIn.KeyStatusUID2 += SignIn_KeyStatusUID2;
+            SignIn.KeyPressStatus += SignIn_KeyPressStatus;
+            Choices.KeyStatusSN += Choices_KeyStatusSN;
+            Choices.KeyStatus += Choices_KeyStatus;
+            Vote.KeyStatusSN += Vote_KeyStatusSN;
+            Vote.KeyStatus += Vote_KeyStatus;
+            TrueFalse.KeyStatusSN += TrueFalse_KeyStatusSN;
+            TrueFalse.KeyStatus += TrueFalse_KeyStatus;
+            Sequence.KeyStatusSN += Sequence_KeyStatusSN;
+            Sequence.KeyStatus += Sequence_KeyStatus;
+            Number.KeyStatusSN += Number_KeyStatusSN;
+            Number.KeyStatus += Number_KeyStatus;
+            Cloze.KeyStatusSN += Cloze_KeyStatusSN;
+            Cloze.KeyStatus += Cloze_KeyStatus;
+            RushAnswer.KeyStatusSN += RushAnswer_KeyStatusSN;
+            RushAnswer.KeyStatus += RushAnswer_KeyStatus;
+            Election.KeyStatusSN += Election_KeyStatusSN;
+            Election.KeyStatus += Election_KeyStatus;
+            Request.ChairControlSN += Request_ChairControlSN;
+            Request.ChairControl += Request_ChairControl;
+
+            tmrConnect = new System.Windows.Forms.Timer();
+            tmrConnect.Tick += tmrConnect_Tick;
+        }
+
         Dictionary<string, string> DicRequest = new Dictionary<string, string>();//无线举手数据
         public Dictionary<string, string> GetRequestPress()
         {
@@ -765,7 +811,7 @@ namespace LanriRo
             List<KeypadTypeInfo> TypeInfos = null;
             try
             {
-                TypeInfos = MySerializer.DisSerializerFromFile<List<KeypadTypeInfo>>(Application.StartupPath + "\\KeypadType.xml");
+                TypeInfos = MySerializer.DisSerializerFromFile<List<KeypadTypeInfo>>(Application.StartupPath + "/KeypadType.xml");
             }
             catch
             {
@@ -803,7 +849,7 @@ namespace LanriRo
                 }
 
                 TypeInfos = DicKeypadType.Values.ToList();
-                MySerializer.SerializerToFile(TypeInfos, Application.StartupPath + "\\KeypadType.xml");
+                MySerializer.SerializerToFile(TypeInfos, Application.StartupPath + "/KeypadType.xml");
             }
             catch (Exception e1) { MessageBox.Show("" + e1); }
         }
