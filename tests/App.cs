@@ -37,9 +37,17 @@ namespace Tests
             return Ui.F<T>(Main, name);
         }
 
+        /// <summary>Clicks a button, on its tab as a user would (a hidden button takes no click).</summary>
         public static void Click(string button)
         {
-            Ui.Run(() => C<Button>(button).PerformClick());
+            Ui.Run(() => Press(C<Button>(button)));
+        }
+
+        public static void Press(Button button)
+        {
+            for (Control c = button; c != null; c = c.Parent)
+                if (c is TabPage) C<TabControl>("tabMain").SelectedTab = (TabPage)c;
+            button.PerformClick();
         }
 
         public static string Status()
@@ -57,7 +65,7 @@ namespace Tests
                 C<TextBox>("txtConnectBaseID").Text = ids;
                 C<TextBox>("txtConnectIPAddress").Text = ips;
                 C<RadioButton>(tcp ? "rbtConnectTCP" : "rbtConnectUSB").Checked = true;
-                C<Button>("btnConnect").PerformClick();
+                Press(C<Button>("btnConnect"));
             });
         }
 

@@ -59,8 +59,7 @@ namespace Tests
             App.Click("btnDisConnect");
             Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed");
 
-            Ui.Run(() => App.C<TabControl>("tabMain").SelectedTab = App.C<TabPage>("tabMatch"));
-            string msg = App.MessageOf(() => App.C<Button>("btnStartMatch").PerformClick());
+            string msg = App.MessageOf(() => App.Press(App.C<Button>("btnStartMatch")));
             Assert.Contains(LanText.MsgBaseNotConnect, msg);
             Assert.Null(Device.Active);
             Assert.True(Ui.Get(() => App.C<Button>("btnStartMatch").Enabled));
