@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using LanriRo;
 using ToolKit;
@@ -45,9 +46,14 @@ namespace Tests
 
         public static void Press(Button button)
         {
-            for (Control c = button; c != null; c = c.Parent)
-                if (c is TabPage) C<TabControl>("tabMain").SelectedTab = (TabPage)c;
+            ShowTab(button);
             button.PerformClick();
+        }
+
+        static void ShowTab(Control control)
+        {
+            for (Control c = control; c != null; c = c.Parent)
+                if (c is TabPage) C<TabControl>("tabMain").SelectedTab = (TabPage)c;
         }
 
         public static string Status()
@@ -59,6 +65,11 @@ namespace Tests
         public static void Connect(string bases, string ids, bool tcp = false, string ips = "127.0.0.1")
         {
             FrmMain main = Main;
+            if (Device.Online.Count > 0)    // other bases are plugged in only when these are disconnected
+            {
+                Click("btnDisConnect");
+                Ui.Wait(() => Status() == LanText.ConnectIsColse, "the bases disconnected");
+            }
             Device.Bases = Device.ParseBases(bases);
             Ui.Run(() =>
             {
@@ -75,17 +86,64 @@ namespace Tests
             return Ui.Get(() => C<Dictionary<int, RadioButton>>("DicBaseRadioButton").ToDictionary(k => k.Key, v => v.Value.ForeColor == System.Drawing.Color.Green));
         }
 
-        /// <summary>Waits for the modal message box that action opens, closes it and returns its text.</summary>
-        public static string MessageOf(Action action)
+        /// <summary>Waits for the modal message box that action opens, answers it (closes it when button is null) and returns its text.</summary>
+        public static string MessageOf(Action action, string button = null)
         {
             Ui.Post(action);
-            Form box = null;
-            Ui.Wait(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"))) != null, "a message box");
-            string text = Ui.Get(() => string.Join("|", box.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box) as string)));
-            Ui.Run(() => box.Close());
+            Form box = WaitForm("MessageBoxForm");
+            string text = Ui.Get(() => Ui.F<string>(box, "msgbox_text"));
+            Ui.Run(() =>
+            {
+                if (button == null) box.Close();
+                else box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            });
             Ui.Wait(() => !box.Visible, "the message box to close");
             return text;
+        }
+
+        /// <summary>Waits for the modal file dialog that action opens, and chooses path in it.</summary>
+        public static void ChooseFile(Action action, string path)
+        {
+            Ui.Post(action);
+            Form form = WaitForm("DialogForm");
+            Ui.Run(() =>
+            {
+                object dialog = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+            });
+            Ui.Wait(() => !form.Visible, "the file dialog to close");
+        }
+
+        static Form WaitForm(string typeName)
+        {
+            Form form = null;
+            Ui.Wait(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible)) != null, typeName);
+            return form;
+        }
+
+        /// <summary>Raises a control's event as a user's action does: OnDoubleClick, OnKeyDown...</summary>
+        public static void Raise(string control, string on, EventArgs e)
+        {
+            Ui.Run(() =>
+            {
+                Control c = C<Control>(control);
+                ShowTab(c);
+                c.GetType().GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
+            });
+        }
+
+        /// <summary>Double-clicks a value label, types into the edit box that opens and presses Enter.</summary>
+        public static void Edit(string label, object value)
+        {
+            Raise(label, "OnDoubleClick", EventArgs.Empty);
+            string edit = value is int ? "numEdit" : "txtEdit";
+            Ui.Run(() =>
+            {
+                if (value is int) C<NumericUpDown>(edit).Value = (int)value;
+                else C<TextBox>(edit).Text = (string)value;
+            });
+            Raise(edit, "OnKeyDown", new KeyEventArgs(Keys.Enter));
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Tests
             Assert.Equal(new Dictionary<int, bool> { { 1, true }, { 2, true }, { 3, false } }, App.Radios());
 
             App.Click("btnDisConnect");
-            Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed");
+            Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed: " + App.Status());
             Assert.All(App.Radios(), r => Assert.False(r.Value));
             Assert.Equal("", Program.SDK.BaseConnectOkIDs());
 
@@ -57,10 +57,10 @@ namespace Tests
             App.Connect("1:B1", "");
             Ui.Wait(() => App.Status().StartsWith("Base 1 connected"), "base 1");
             App.Click("btnDisConnect");
-            Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed");
+            Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed: " + App.Status());
 
             string msg = App.MessageOf(() => App.Press(App.C<Button>("btnStartMatch")));
-            Assert.Contains(LanText.MsgBaseNotConnect, msg);
+            Assert.Equal(LanText.MsgBaseNotConnect, msg);
             Assert.Null(Device.Active);
             Assert.True(Ui.Get(() => App.C<Button>("btnStartMatch").Enabled));
             App.Connect("1:B1", "");
@@ -94,6 +94,7 @@ namespace Tests
             other.Load(MyLanguage.DirLan + (file == "English.xml" ? "Chinese.xml" : "English.xml"));
             foreach (XmlElement e in doc.SelectNodes("/Language/FrmMain/*|/Language/menuMain/*"))
             {
+                if (e.Name == "lblHelp") continue;  // follows the mouse
                 Assert.NotNull(other.SelectSingleNode("/Language/" + e.ParentNode.Name + "/" + e.Name));
                 string text = e.InnerText;
                 System.Reflection.FieldInfo lan = typeof(LanText).GetField(e.Name);
@@ -101,7 +102,7 @@ namespace Tests
                 string shown = lan != null ? (string)lan.GetValue(null)
                     : Ui.Get(() => ctl is DataGridViewColumn ? ((DataGridViewColumn)ctl).HeaderText
                         : ctl is ToolStripItem ? ((ToolStripItem)ctl).Text : ((Control)ctl).Text);
-                if (e.Name == "rbtSNKey") shown = shown.Replace(LanText.FunctionNotSupport, "");
+                if (lan == null) shown = shown.Replace(LanText.FunctionNotSupport, "").Replace(LanText.EditInfoStart, "");
                 Assert.Equal(text, shown);
             }
         }

@@ -30,6 +30,7 @@ namespace TorteNix
         /// <summary>mode 1 USB, 2 TCP; ids "0" (the one base there is), "1,2" or "1-32"</summary>
         public void Open(int mode, string ids)
         {
+            if (Device.Online.Count > 0) Close();   // a new connection closes the one before
             foreach (SimBase b in Device.Bases.Values) b.Online = false;
             List<int> lst = new List<int>();
             foreach (string item in ids.Split(','))
@@ -76,8 +77,14 @@ namespace TorteNix
         public event Action<string, int, string, string, string> ModelInfoStatus;
         /// <summary>BaseTag, MatchCode</summary>
         public event Action<string, string> BaseMatchCodeStatus;
-        /// <summary>BaseTag, the base's device settings</summary>
-        public event Action<string, SimBase> AddConfigStatus;
+        /// <summary>BaseTag, MatchMode, BaseName, TcpIPAddress, TcpSubnetMask, TcpGatewayAddress, TcpMACAddress</summary>
+        public event Action<string, int, string, string, string, string, string> AddConfigStatus;
+        /// <summary>BaseTag, RouterName, RouterPwd</summary>
+        public event Action<string, string, string> WiFiStatus;
+        /// <summary>BaseTag, EnabledRelay, EnabledKeypadApplyRelay, ChannelNumber, Channel1-4</summary>
+        public event Action<string, bool, bool, int, int, int, int, int> MultichannelStatus;
+        /// <summary>BaseTag, BaseChannel: another online base uses the base's channel</summary>
+        public event Action<string, int> BaseChannelSame;
         /// <summary>BaseTag, Homework</summary>
         public event Action<string, int> EnabledHomeworkStatus;
         public int MatchMode { get; set; }
@@ -91,16 +98,32 @@ namespace TorteNix
         void Set(int baseID, int cmd, Action<SimBase> change, Action<int> get)
         {
             SimBase b = Device.Find(baseID);
-            if (b != null) change(b);
             BaseConnection.CmdStatus(baseID, cmd, b != null ? 1 : -1);
-            if (b != null) get(b.ID);
+            if (b == null) return;
+            get(baseID);    // answered under the ID it was asked by, with the values it is set to
+            change(b);
         }
 
-        public void GetConfig(int baseID) { Answer(baseID, (t, b) => { if (ConfigStatus != null) ConfigStatus(t, b.ID, b.Channel, b.KeyIDMin, b.KeyIDMax, b.RFPower); }); }
+        public void GetConfig(int baseID)
+        {
+            Answer(baseID, (t, b) =>
+            {
+                if (ConfigStatus != null) ConfigStatus(t, b.ID, b.Channel, b.KeyIDMin, b.KeyIDMax, b.RFPower);
+                if (BaseChannelSame != null && Device.Online.Any(o => o != b && o.Channel == b.Channel)) BaseChannelSame(t, b.Channel);
+            });
+        }
         public void GetBasicFeature(int baseID) { Answer(baseID, (t, b) => { if (BasicFeatureStatus != null) BasicFeatureStatus(t, b.KeyReportMode, b.KeyOffTime, b.BackLightMode, b.BuzzerMode, b.CommitMode); }); }
         public void GetModelInfo(int baseID) { Answer(baseID, (t, b) => { if (ModelInfoStatus != null) ModelInfoStatus(t, b.Model, b.HVer, b.SVer, b.HSerial); }); }
         public void GetBaseMatchCode(int baseID) { Answer(baseID, (t, b) => { if (BaseMatchCodeStatus != null) BaseMatchCodeStatus(t, b.MatchCode); }); }
-        public void GetAddConfig(int baseID) { Answer(baseID, (t, b) => { if (AddConfigStatus != null) AddConfigStatus(t, b); }); }
+        public void GetAddConfig(int baseID)
+        {
+            Answer(baseID, (t, b) =>
+            {
+                if (AddConfigStatus != null) AddConfigStatus(t, b.MatchMode, b.BaseName, b.TcpIPAddress, b.TcpSubnetMask, b.TcpGatewayAddress, b.TcpMACAddress);
+                if (WiFiStatus != null) WiFiStatus(t, b.RouterName, b.RouterPwd);
+                if (MultichannelStatus != null) MultichannelStatus(t, b.EnabledRelay, b.EnabledKeypadApplyRelay, b.ChannelNumber, b.Channel1, b.Channel2, b.Channel3, b.Channel4);
+            });
+        }
         public void GetEnabledHomework(int baseID) { Answer(baseID, (t, b) => { if (EnabledHomeworkStatus != null) EnabledHomeworkStatus(t, b.Homework); }); }
 
         public void SetConfig(int baseID, int newBaseID, int channel, int keyIDMin, int keyIDMax, int rfPower)
@@ -121,6 +144,7 @@ namespace TorteNix
         public void SetIPAddress(int baseID, string ip) { Set(baseID, 5, b => b.TcpIPAddress = ip, GetAddConfig); }
         public void SetSubnetMask(int baseID, string mask) { Set(baseID, 6, b => b.TcpSubnetMask = mask, GetAddConfig); }
         public void SetGatewayAddress(int baseID, string gateway) { Set(baseID, 7, b => b.TcpGatewayAddress = gateway, GetAddConfig); }
+        public void SetWiFi(int baseID, string routerName, string routerPwd) { Set(baseID, 13, b => { b.RouterName = routerName; b.RouterPwd = routerPwd; }, GetAddConfig); }
         public void SetEnabledHomework(int baseID, int homework) { Set(baseID, 8, b => b.Homework = homework, GetEnabledHomework); }
         public void SetMultichannel(int baseID, bool enabledRelay, bool enabledKeypadApplyRelay, int channelNumber, int channel1, int channel2, int channel3, int channel4)
         {

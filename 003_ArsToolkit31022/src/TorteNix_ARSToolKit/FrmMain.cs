@@ -52,6 +52,55 @@ namespace ToolKit
             ShowEditTxt(grpWiFiNamePwd, lblRouterPwd);
         }
 
+        private void lblBaseID_DoubleClick(object sender, EventArgs e)
+        {
+            ShowEditNum(grpBaseID, lblBaseID);
+        }
+
+        private void Edit_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Escape) HideEdit();
+            if (e.KeyCode != Keys.Enter) return;
+            e.SuppressKeyPress = true;
+            SendEdit();
+            HideEdit();
+        }
+
+        private void Edit_Leave(object sender, EventArgs e)
+        {
+            HideEdit();
+        }
+
+        private void HideEdit()
+        {
+            foreach (Control edit in new Control[] { numEdit, txtEdit })
+            {
+                if (!edit.Visible) continue;
+                edit.Visible = false;
+                ShowGrpEditInfo((GroupBox)edit.Parent, LanText.EditInfoStart);
+            }
+        }
+
+        /// <summary>
+        /// 回车确定：把编辑框的值写入基站
+        /// </summary>
+        private void SendEdit()
+        {
+            BasePar o = GetBaseValShow();
+            Label lbl = (numEdit.Visible ? numEdit.Tag : txtEdit.Tag) as Label;
+            if (o == null || lbl == null) return;
+            int v = (int)numEdit.Value;
+            string t = txtEdit.Text.Trim();
+            if (lbl == lblBaseID) Program.SDK.BaseMng.SetConfig(o.BaseID, v, o.BaseChannel, o.KeyIDMin, o.KeyIDMax, o.RFPower);
+            else if (lbl == lblBaseChannel) Program.SDK.BaseMng.SetConfig(o.BaseID, o.BaseID, v, o.KeyIDMin, o.KeyIDMax, o.RFPower);
+            else if (lbl == lblTcpIPAddress) Program.SDK.BaseMng.SetIPAddress(o.BaseID, t);
+            else if (lbl == lblTcpSubnetMask) Program.SDK.BaseMng.SetSubnetMask(o.BaseID, t);
+            else if (lbl == lblTcpGatewayAddress) Program.SDK.BaseMng.SetGatewayAddress(o.BaseID, t);
+            else if (lbl == lblRouterPwd && t.Length > 0 && t.Length < 8) MessageBox.Show(LanText.HelpWiFiSet);
+            else if (lbl == lblRouterName) Program.SDK.BaseMng.SetWiFi(o.BaseID, t, o.RouterPwd);
+            else if (lbl == lblRouterPwd) Program.SDK.BaseMng.SetWiFi(o.BaseID, o.RouterName, t);
+        }
+
         private void rbtConnectMode_CheckedChanged(object sender, EventArgs e)
         {
             txtConnectIPAddress.Enabled = rbtConnectTCP.Checked;

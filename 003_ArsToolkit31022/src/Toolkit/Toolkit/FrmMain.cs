@@ -691,6 +691,23 @@ namespace ToolKit
             Program.SDK.BaseMng.MatchStatusEx += BaseMng_MatchStatusEx;
             Program.SDK.BaseMng.MatchStatusPwd += BaseMng_MatchStatusPwd;
             Program.SDK.BaseConn.BaseCmdStatus += APP_BaseCmdStatus;
+            Program.SDK.BaseMng.ConfigStatus += BaseMng_ConfigStatus;
+            Program.SDK.BaseMng.BasicFeatureStatus += BaseMng_BasicFeatureStatus;
+            Program.SDK.BaseMng.ModelInfoStatus += BaseMng_ModelInfoStatus;
+            Program.SDK.BaseMng.BaseMatchCodeStatus += BaseMng_BaseMatchCodeStatus;
+            Program.SDK.BaseMng.AddConfigStatus += BaseMng_AddConfigStatus;
+            Program.SDK.BaseMng.WiFiStatus += BaseMng_WiFiStatus;
+            Program.SDK.BaseMng.MultichannelStatus += BaseMng_MultichannelStatus;
+            Program.SDK.BaseMng.EnabledHomeworkStatus += BaseMng_EnabledHomeworkStatus;
+            Program.SDK.BaseMng.BaseChannelSame += BaseMng_BaseChannelSame;
+            lblBaseID.DoubleClick += new EventHandler(lblBaseID_DoubleClick);
+            numEdit.KeyDown += new KeyEventHandler(Edit_KeyDown);
+            txtEdit.KeyDown += new KeyEventHandler(Edit_KeyDown);
+            numEdit.Leave += new EventHandler(Edit_Leave);
+            txtEdit.Leave += new EventHandler(Edit_Leave);
+            tmrHelp.Interval = 300;
+            tmrHelp.Tick += new EventHandler(tmrHelp_Tick);
+            tmrHelp.Start();
 
             Sev = ProService.MyService.OpenService("ToolKit");
             if (Sev != null) Sev.OnGetData += Sev_OnGetData;
@@ -729,6 +746,7 @@ namespace ToolKit
             tssBaseConnect.ForeColor = state == 1 ? System.Drawing.Color.Green : System.Drawing.Color.Red;
             foreach (Control c in new Control[] { grpBaseID, grpBaseChannel, grpBaseSN, grpMatchMode, grpIDMode, grpKeyReportMode, grpKeyOffTime, grpBackLightMode, grpBuzzerMode, grpCommitMode, grpHomework })
                 c.Enabled = state == 1;
+            ShowEditTitles();
         }
         /// <summary>
         /// 清除显示的基站信息，isShowMsg 时状态栏显示 msg
@@ -803,6 +821,243 @@ namespace ToolKit
             ShowEdit(txtEdit, grp, lbl);
             txtEdit.SelectAll();
         }
+
+        #region 基站应答
+        /// <summary>
+        /// 应答基站的参数，未连接时为 null
+        /// </summary>
+        private BasePar GetBaseParOfTag(string BaseTag)
+        {
+            int id;
+            int.TryParse(BaseTag, out id);
+            BasePar o = null;
+            DicBaseConnectOK.TryGetValue(id, out o);
+            return o;
+        }
+        private void BaseMng_ConfigStatus(string BaseTag, int BaseID, int BaseChannel, int KeyIDMin, int KeyIDMax, int RFPower)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            if (BaseID != o.BaseID && DicBaseRadioButton.ContainsKey(o.BaseID))//基站编号已修改
+            {
+                RadioButton rbt = DicBaseRadioButton[o.BaseID];
+                DicBaseRadioButton.Remove(o.BaseID);
+                DicBaseRadioButton[BaseID] = rbt;
+                rbt.Text = BaseID.ToString();
+                rbt.Tag = BaseID;
+                DicBaseConnectOK.Remove(o.BaseID);
+                DicBaseConnectOK[BaseID] = o;
+                Program.SDK.DicBaseConnect.Remove(o.BaseID);
+                Program.SDK.DicBaseConnect[BaseID] = o;
+                o.BaseID = BaseID;
+                if (rbt.Checked) ShowTssBaseConnect(1);
+            }
+            o.BaseChannel = BaseChannel;
+            o.KeyIDMin = KeyIDMin;
+            o.KeyIDMax = KeyIDMax;
+            o.RFPower = RFPower;
+            ShowBasePar(o);
+        }
+        private void BaseMng_BasicFeatureStatus(string BaseTag, int KeyReportMode, int KeyOffTime, int BackLightMode, int BuzzerMode, int CommitMode)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.KeyReportMode = KeyReportMode;
+            o.KeyOffTime = KeyOffTime;
+            o.BackLightMode = BackLightMode;
+            o.BuzzerMode = BuzzerMode;
+            o.CommitMode = CommitMode;
+            ShowBasePar(o);
+        }
+        private void BaseMng_ModelInfoStatus(string BaseTag, int HModel, string HVer, string SVer, string HSerial)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.HModel = HModel;
+            o.HVer = HVer;
+            o.SVer = SVer;
+            o.HSerial = HSerial;
+            o.BaseType = MySDK.GetBaseType(HModel);
+            ShowBasePar(o);
+        }
+        private void BaseMng_BaseMatchCodeStatus(string BaseTag, string MatchCode)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.MatchCode = MatchCode;
+            ShowBasePar(o);
+        }
+        private void BaseMng_AddConfigStatus(string BaseTag, int MatchMode, string BaseName, string TcpIPAddress, string TcpSubnetMask, string TcpGatewayAddress, string TcpMACAddress)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.MatchMode = MatchMode;
+            o.BaseName = BaseName;
+            o.TcpIPAddress = TcpIPAddress;
+            o.TcpSubnetMask = TcpSubnetMask;
+            o.TcpGatewayAddress = TcpGatewayAddress;
+            o.TcpMACAddress = TcpMACAddress;
+            ShowBasePar(o);
+        }
+        private void BaseMng_WiFiStatus(string BaseTag, string RouterName, string RouterPwd)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.RouterName = RouterName;
+            o.RouterPwd = RouterPwd;
+            ShowBasePar(o);
+        }
+        private void BaseMng_MultichannelStatus(string BaseTag, bool EnabledRelay, bool EnabledKeypadApplyRelay, int ChannelNumber, int Channel1, int Channel2, int Channel3, int Channel4)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.EnabledRelay = EnabledRelay;
+            o.EnabledKeypadApplyRelay = EnabledKeypadApplyRelay;
+            o.ChannelNumber = ChannelNumber;
+            o.Channel1 = Channel1;
+            o.Channel2 = Channel2;
+            o.Channel3 = Channel3;
+            o.Channel4 = Channel4;
+            ShowBasePar(o);
+        }
+        private void BaseMng_EnabledHomeworkStatus(string BaseTag, int Homework)
+        {
+            BasePar o = GetBaseParOfTag(BaseTag);
+            if (o == null) return;
+            o.Homework = Homework;
+            ShowBasePar(o);
+        }
+        private static decimal NumVal(NumericUpDown num, int val)
+        {
+            return Math.Max(num.Minimum, Math.Min(num.Maximum, val));
+        }
+        /// <summary>
+        /// 选中的基站：显示其参数，按型号启用TCP/IP、WiFi、多通道设置
+        /// </summary>
+        private void ShowBasePar(BasePar o)
+        {
+            if (o != GetBaseValShow()) return;
+            this.IsReadPar = true;
+            lblBaseID.Text = o.BaseID.ToString();
+            lblBaseChannel.Text = o.BaseChannel.ToString();
+            lblBaseSN.Text = o.HSerial;
+            lblTcpIPAddress.Text = o.TcpIPAddress;
+            lblTcpSubnetMask.Text = o.TcpSubnetMask;
+            lblTcpGatewayAddress.Text = o.TcpGatewayAddress;
+            lblRouterName.Text = o.RouterName;
+            lblRouterPwd.Text = o.RouterPwd;
+            int mm = o.MatchMode > 3 ? o.MatchMode - 3 : o.MatchMode;
+            (mm == 3 ? rbtMatchOff : mm == 2 ? rbtMatchFree : rbtMatchOn).Checked = true;
+            (o.MatchMode > 3 ? rbtSNKey : rbtIDKey).Checked = true;
+            (new RadioButton[] { rbtKeyReportModeOff, rbtKeyReportModeOnWait, rbtKeyReportModeOnVoting, rbtKeyReportModeOn })[Math.Min(3, o.KeyReportMode)].Checked = true;
+            (o.KeyOffTime == 0 ? rbtKeyOffTimeDefault : o.KeyOffTime == 255 ? rbtKeyOffTimeNever : rbtKeyOffTimeDelay).Checked = true;
+            numKeyOffTimeVal.Enabled = rbtKeyOffTimeDelay.Checked;
+            numKeyOffTimeVal.Value = NumVal(numKeyOffTimeVal, o.KeyOffTime);
+            (new RadioButton[] { rbtBackLightModeOff, rbtBackLightModeOnPress, rbtBackLightModeOnSubmit, rbtBackLightModeOn })[Math.Min(3, o.BackLightMode)].Checked = true;
+            (o.BuzzerMode == 0 ? rbtBuzzerModeOff : rbtBuzzerModeOn).Checked = true;
+            (o.CommitMode == 0 ? rbtCommitModePressOK : rbtCommitModeAuto).Checked = true;
+            (o.Homework == 0 ? rbtHomeworkOff : rbtHomeworkOn).Checked = true;
+            numMultiChannelCount.Value = NumVal(numMultiChannelCount, o.ChannelNumber);
+            numMultiChannel1.Value = NumVal(numMultiChannel1, o.Channel1);
+            numMultiChannel2.Value = NumVal(numMultiChannel2, o.Channel2);
+            numMultiChannel3.Value = NumVal(numMultiChannel3, o.Channel3);
+            numMultiChannel4.Value = NumVal(numMultiChannel4, o.Channel4);
+            foreach (Control c in new Control[] { grpKeyReportMode, grpKeyOffTime, grpBackLightMode, grpBuzzerMode, grpCommitMode, grpHomework })
+                c.Enabled = true;
+            grpTCPSet.Enabled = o.BaseType.EndsWith("T");
+            tabWiFiSet.Enabled = o.BaseType.EndsWith("W");
+            tabMultiChannel.Enabled = o.BaseType == "EA4000T" || o.BaseType == "EA4300T";
+            IDModeSupportSN = o.BaseType == "EA5000T" || o.BaseType == "EA5100T" || o.BaseType == "EA3100";
+            tssBaseType.Text = o.BaseType;
+            ShowTssBaseChannel();
+            ShowTssMatchCode();
+            ShowTssHSerial();
+            ShowTssTcpIPAddress();
+            ShowTssTcpMACAddress();
+            ShowRbtSNKeyText();
+            ShowEditTitles();
+            this.IsReadPar = false;
+        }
+        /// <summary>
+        /// 可双击修改的组标题：已连接时提示双击修改，型号不支持时提示不支持
+        /// </summary>
+        private void ShowEditTitles()
+        {
+            foreach (GroupBox grp in new GroupBox[] { grpBaseID, grpBaseChannel, grpTCPSet, grpWiFiNamePwd })
+                ShowGrpEditInfo(grp, ConnectState != 1 ? "" : grp.Enabled && grp.Parent.Enabled ? LanText.EditInfoStart : LanText.FunctionNotSupport);
+        }
+        /// <summary>
+        /// 可修改的组标题：译文标题 + 提示
+        /// </summary>
+        private void ShowGrpEditInfo(GroupBox grp, string info)
+        {
+            grp.Text = MyLanguage.ReadString(this.Name, grp.Name, grp.Tag + "") + info;
+        }
+        /// <summary>
+        /// 同频点冲突：提示一次，“是”换到空闲频点，“否”不再提示
+        /// </summary>
+        private void BaseMng_BaseChannelSame(string BaseTag, int BaseChannel)
+        {
+            if (IsShowChannelSame) return;
+            IsShowChannelSame = true;
+            if (TmrChannelSame == null)
+            {
+                TmrChannelSame = new System.Windows.Forms.Timer();
+                TmrChannelSame.Tick += new EventHandler(TmrChannelSame_Tick);
+            }
+            TmrChannelSame.Tag = BaseTag;
+            TmrChannelSame.Interval = 100;
+            TmrChannelSame.Start();
+        }
+        private void TmrChannelSame_Tick(object sender, EventArgs e)
+        {
+            TmrChannelSame.Stop();
+            if (MessageBox.Show(LanText.ChannelInterference, this.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
+            IsShowChannelSame = false;
+            BasePar o = GetBaseParOfTag(TmrChannelSame.Tag + "");
+            if (o == null) return;
+            int channel = Enumerable.Range(1, 32).First(c => !DicBaseConnectOK.Values.Any(b => b.BaseChannel == c));
+            Program.SDK.BaseMng.SetConfig(o.BaseID, o.BaseID, channel, o.KeyIDMin, o.KeyIDMax, o.RFPower);
+        }
+        /// <summary>
+        /// 帮助：显示鼠标所在设置框的帮助
+        /// </summary>
+        private void tmrHelp_Tick(object sender, EventArgs e)
+        {
+            string help = LanText.HelpMouseMove;
+            for (Control c = this, child; (child = c.GetChildAtPoint(c.PointToClient(Cursor.Position), GetChildAtPointSkip.Invisible)) != null; c = child)
+                help = GetHelp(child.Name) ?? help;
+            lblHelp.Text = help;
+        }
+        private string GetHelp(string name)
+        {
+            switch (name)
+            {
+                case "grpBaseConnect": return LanText.HelpBaseConnect;
+                case "grpBaseID": return LanText.HelpBaseID;
+                case "grpBaseChannel": return LanText.HelpBaseChannel;
+                case "grpBaseSN": return LanText.HelpBaseSN;
+                case "grpMatchMode": return LanText.HelpMatchMode;
+                case "grpIDMode": return LanText.HelpIDMode;
+                case "grpTCPSet": return LanText.HelpTCPSet;
+                case "grpKeypadIDWrite": return LanText.HelpKeypadIDWrite;
+                case "grpKeypadInfo": return LanText.HelpKeypadInfo;
+                case "grpKeypadPowerOff": return LanText.HelpKeypadPowerOff;
+                case "tabMatch": return LanText.HelpMatch;
+                case "tabBaseBackup": return LanText.HelpBaseBackup;
+                case "grpWiFiNamePwd": return LanText.HelpWiFiSet;
+                case "pnlBaseRadioButton": return LanText.HelpBaseRadioButton;
+                case "grpKeyReportMode": return LanText.HelpKeyReportMode;
+                case "grpKeyOffTime": return LanText.HelpKeyOffTime;
+                case "grpBuzzerMode": return LanText.HelpBuzzerMode;
+                case "grpBackLightMode": return LanText.HelpBackLightMode;
+                case "grpCommitMode": return LanText.HelpCommitMode;
+                case "grpHomework": return LanText.HelpHomework;
+                case "tabKeypadTest": return LanText.HelpKeypadTest;
+            }
+            return null;
+        }
+        #endregion
 
         private void UpdateLan() {
             ShowTssBaseConnect(this.ConnectState);
