@@ -601,6 +601,35 @@ namespace ToolKit
         {
             BaseMng_MatchStatusEx(0, HModel, HVer, SVer, KeySN);
         }
+        /// <summary>
+        /// 键盘应答：写编号时显示写入的编号并跳到下一个编号，读信息时显示编号和关机时间
+        /// </summary>
+        private void KeyMng_ConfigStatus(string BaseTag, int KeyID, int OffTime)
+        {
+            if (KeypadReadWriteMode == 1)
+            {
+                lblKeypadIDRead.Text = KeyID.ToString();
+                numKeypadIDSet.Value = Math.Min(numKeypadIDSet.Maximum, KeyID + 1);
+            }
+            else if (KeypadReadWriteMode == 2)
+            {
+                ShowKeyPar("KeyID", KeyID);
+                ShowKeyPar("OffTime", OffTime);
+            }
+        }
+        private void KeyMng_ModelInfoStatus(string BaseTag, int KeyID, int HModel, string HVer, string SVer, string HSerial)
+        {
+            if (KeypadReadWriteMode != 2) return;
+            ShowKeyPar("KeyID", KeyID);
+            ShowKeyPar("HSerial", HSerial);
+            ShowKeyPar("HModel", HModel);
+            ShowKeyPar("HVer", HVer);
+            ShowKeyPar("SVer", SVer);
+        }
+        private void ShowKeyPar(string key, object value)
+        {
+            dgvKeypadInfo.Rows[DicKeyParRow[key]].Cells["colKeyParValue"].Value = value + "";
+        }
         // 服务端发送，停止投票
         public void StopVoteServer()
         {
@@ -700,6 +729,8 @@ namespace ToolKit
             Program.SDK.BaseMng.MultichannelStatus += BaseMng_MultichannelStatus;
             Program.SDK.BaseMng.EnabledHomeworkStatus += BaseMng_EnabledHomeworkStatus;
             Program.SDK.BaseMng.BaseChannelSame += BaseMng_BaseChannelSame;
+            Program.SDK.KeyMng.ConfigStatus += KeyMng_ConfigStatus;
+            Program.SDK.KeyMng.ModelInfoStatus += KeyMng_ModelInfoStatus;
             lblBaseID.DoubleClick += new EventHandler(lblBaseID_DoubleClick);
             numEdit.KeyDown += new KeyEventHandler(Edit_KeyDown);
             txtEdit.KeyDown += new KeyEventHandler(Edit_KeyDown);
