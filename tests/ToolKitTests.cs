@@ -108,6 +108,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TrayMenuAndDoubleClickShowTheHiddenWindow()
+        {
+            FrmMain frm = App.Main;
+            Assert.NotNull(Ui.Get(() => App.C<NotifyIcon>("notifyIcon").Icon));
+            Ui.Run(() => frm.Hide());
+            Ui.Call(App.C<ContextMenuStrip>("menuMain"), "OnItemClicked", new ToolStripItemClickedEventArgs(App.C<ToolStripMenuItem>("showToolStripMenuItem")));
+            Assert.True(Ui.Get(() => frm.Visible && frm.WindowState == FormWindowState.Normal));
+            Ui.Run(() => frm.Hide());
+            Ui.Call(frm, "notifyIcon_DoubleClick", frm, EventArgs.Empty);
+            Assert.True(Ui.Get(() => frm.Visible));
+        }
+
+        [Fact]
         public void NumListTakesIdsAndRangesOnceAndDropsJunk()
         {
             Assert.Equal(new List<int> { 1, 2, 3, 7 }, MyNumList.GetNumRange("3-1,2,2,x,0,-5,7-,7"));
