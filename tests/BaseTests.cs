@@ -80,8 +80,10 @@ namespace Tests
             Select("1:B1", 1);
             App.Raise("lblBaseChannel", "OnDoubleClick", EventArgs.Empty);
             Ui.Run(() => App.C<NumericUpDown>("numEdit").Value = 9);
+            Assert.Equal("Channel (Enter to confirm)", Text("grpBaseChannel"));
             App.Raise("numEdit", "OnKeyDown", new KeyEventArgs(Keys.Escape));
             Assert.False(Ui.Get(() => App.C<NumericUpDown>("numEdit").Visible));
+            Assert.Equal("Channel (double-click to edit)", Text("grpBaseChannel"));
             App.Edit("lblBaseChannel", 12);
             Ui.Wait(() => Text("lblBaseChannel") == "12", "the new channel");
             Assert.Equal(12, Device.Bases[1].Channel);

@@ -59,35 +59,33 @@ namespace ToolKit
 
         private void Edit_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Escape) HideEdit();
+            Control edit = (Control)sender;
+            if (e.KeyCode == Keys.Escape) HideEdit(edit);
             if (e.KeyCode != Keys.Enter) return;
             e.SuppressKeyPress = true;
-            SendEdit();
-            HideEdit();
+            SendEdit(edit.Tag as Label);
+            HideEdit(edit);
         }
 
         private void Edit_Leave(object sender, EventArgs e)
         {
-            HideEdit();
+            HideEdit((Control)sender);
         }
 
-        private void HideEdit()
+        private void HideEdit(Control edit)
         {
-            foreach (Control edit in new Control[] { numEdit, txtEdit })
-            {
-                if (!edit.Visible) continue;
-                edit.Visible = false;
-                ShowGrpEditInfo((GroupBox)edit.Parent, LanText.EditInfoStart);
-            }
+            if (edit.Tag == null) return;
+            edit.Tag = null;
+            edit.Visible = false;
+            ShowGrpEditInfo((GroupBox)edit.Parent, LanText.EditInfoStart);
         }
 
         /// <summary>
         /// 回车确定：把编辑框的值写入基站
         /// </summary>
-        private void SendEdit()
+        private void SendEdit(Label lbl)
         {
             BasePar o = GetBaseValShow();
-            Label lbl = (numEdit.Visible ? numEdit.Tag : txtEdit.Tag) as Label;
             if (o == null || lbl == null) return;
             int v = (int)numEdit.Value;
             string t = txtEdit.Text.Trim();

@@ -790,31 +790,19 @@ namespace ToolKit
                 tss.Text = "";
             if (isShowMsg) tssBaseConnect.Text = msg;
         }
-        private void ShowTssBaseChannel()
+        /// <summary>
+        /// 状态栏显示选中基站的一项参数，未连接时清空
+        /// </summary>
+        private void ShowTss(ToolStripStatusLabel tss, string head, Func<BasePar, object> value)
         {
             BasePar o = GetBaseValShow();
-            tssBaseChannel.Text = o == null ? "" : LanText.tssBaseChannel + o.BaseChannel;
+            tss.Text = o == null ? "" : head + value(o);
         }
-        private void ShowTssMatchCode()
-        {
-            BasePar o = GetBaseValShow();
-            tssBaseMatchCode.Text = o == null ? "" : LanText.tssBaseMatchCode + o.MatchCode;
-        }
-        private void ShowTssHSerial()
-        {
-            BasePar o = GetBaseValShow();
-            tssBaseSN.Text = o == null ? "" : LanText.tssBaseSN + o.HSerial;
-        }
-        private void ShowTssTcpIPAddress()
-        {
-            BasePar o = GetBaseValShow();
-            tssBaseIP.Text = o == null ? "" : LanText.tssBaseIP + o.TcpIPAddress;
-        }
-        private void ShowTssTcpMACAddress()
-        {
-            BasePar o = GetBaseValShow();
-            tssBaseMAC.Text = o == null ? "" : LanText.tssBaseMAC + o.TcpMACAddress;
-        }
+        private void ShowTssBaseChannel() { ShowTss(tssBaseChannel, LanText.tssBaseChannel, o => o.BaseChannel); }
+        private void ShowTssMatchCode() { ShowTss(tssBaseMatchCode, LanText.tssBaseMatchCode, o => o.MatchCode); }
+        private void ShowTssHSerial() { ShowTss(tssBaseSN, LanText.tssBaseSN, o => o.HSerial); }
+        private void ShowTssTcpIPAddress() { ShowTss(tssBaseIP, LanText.tssBaseIP, o => o.TcpIPAddress); }
+        private void ShowTssTcpMACAddress() { ShowTss(tssBaseMAC, LanText.tssBaseMAC, o => o.TcpMACAddress); }
         /// <summary>
         /// 键盘识别模式：基站型号不支持的模式不可选
         /// </summary>
@@ -836,7 +824,7 @@ namespace ToolKit
             edit.Visible = true;
             edit.BringToFront();
             edit.Focus();
-            grp.Text = grp.Tag + LanText.EditInfoEnd;
+            ShowGrpEditInfo(grp, LanText.EditInfoEnd);
         }
         private void ShowEditNum(GroupBox grp, Label lbl)
         {
