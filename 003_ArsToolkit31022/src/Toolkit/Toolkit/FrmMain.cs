@@ -853,98 +853,102 @@ namespace ToolKit
             DicBaseConnectOK.TryGetValue(id, out o);
             return o;
         }
-        private void BaseMng_ConfigStatus(string BaseTag, int BaseID, int BaseChannel, int KeyIDMin, int KeyIDMax, int RFPower)
+        /// <summary>
+        /// 基站应答：更新该基站的参数并显示
+        /// </summary>
+        private void UpdateBasePar(string BaseTag, Action<BasePar> update)
         {
             BasePar o = GetBaseParOfTag(BaseTag);
             if (o == null) return;
-            if (BaseID != o.BaseID && DicBaseRadioButton.ContainsKey(o.BaseID))//基站编号已修改
-            {
-                RadioButton rbt = DicBaseRadioButton[o.BaseID];
-                DicBaseRadioButton.Remove(o.BaseID);
-                DicBaseRadioButton[BaseID] = rbt;
-                rbt.Text = BaseID.ToString();
-                rbt.Tag = BaseID;
-                DicBaseConnectOK.Remove(o.BaseID);
-                DicBaseConnectOK[BaseID] = o;
-                Program.SDK.DicBaseConnect.Remove(o.BaseID);
-                Program.SDK.DicBaseConnect[BaseID] = o;
-                o.BaseID = BaseID;
-                if (rbt.Checked) ShowTssBaseConnect(1);
-            }
-            o.BaseChannel = BaseChannel;
-            o.KeyIDMin = KeyIDMin;
-            o.KeyIDMax = KeyIDMax;
-            o.RFPower = RFPower;
+            update(o);
             ShowBasePar(o);
+        }
+        private void BaseMng_ConfigStatus(string BaseTag, int BaseID, int BaseChannel, int KeyIDMin, int KeyIDMax, int RFPower)
+        {
+            UpdateBasePar(BaseTag, o =>
+            {
+                if (BaseID != o.BaseID && DicBaseRadioButton.ContainsKey(o.BaseID))//基站编号已修改
+                {
+                    RadioButton rbt = DicBaseRadioButton[o.BaseID];
+                    DicBaseRadioButton.Remove(o.BaseID);
+                    DicBaseRadioButton[BaseID] = rbt;
+                    rbt.Text = BaseID.ToString();
+                    rbt.Tag = BaseID;
+                    DicBaseConnectOK.Remove(o.BaseID);
+                    DicBaseConnectOK[BaseID] = o;
+                    Program.SDK.DicBaseConnect.Remove(o.BaseID);
+                    Program.SDK.DicBaseConnect[BaseID] = o;
+                    o.BaseID = BaseID;
+                    if (rbt.Checked) ShowTssBaseConnect(1);
+                }
+                o.BaseChannel = BaseChannel;
+                o.KeyIDMin = KeyIDMin;
+                o.KeyIDMax = KeyIDMax;
+                o.RFPower = RFPower;
+            });
         }
         private void BaseMng_BasicFeatureStatus(string BaseTag, int KeyReportMode, int KeyOffTime, int BackLightMode, int BuzzerMode, int CommitMode)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.KeyReportMode = KeyReportMode;
-            o.KeyOffTime = KeyOffTime;
-            o.BackLightMode = BackLightMode;
-            o.BuzzerMode = BuzzerMode;
-            o.CommitMode = CommitMode;
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o =>
+            {
+                o.KeyReportMode = KeyReportMode;
+                o.KeyOffTime = KeyOffTime;
+                o.BackLightMode = BackLightMode;
+                o.BuzzerMode = BuzzerMode;
+                o.CommitMode = CommitMode;
+            });
         }
         private void BaseMng_ModelInfoStatus(string BaseTag, int HModel, string HVer, string SVer, string HSerial)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.HModel = HModel;
-            o.HVer = HVer;
-            o.SVer = SVer;
-            o.HSerial = HSerial;
-            o.BaseType = MySDK.GetBaseType(HModel);
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o =>
+            {
+                o.HModel = HModel;
+                o.HVer = HVer;
+                o.SVer = SVer;
+                o.HSerial = HSerial;
+                o.BaseType = MySDK.GetBaseType(HModel);
+            });
         }
         private void BaseMng_BaseMatchCodeStatus(string BaseTag, string MatchCode)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.MatchCode = MatchCode;
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o => o.MatchCode = MatchCode);
         }
         private void BaseMng_AddConfigStatus(string BaseTag, int MatchMode, string BaseName, string TcpIPAddress, string TcpSubnetMask, string TcpGatewayAddress, string TcpMACAddress)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.MatchMode = MatchMode;
-            o.BaseName = BaseName;
-            o.TcpIPAddress = TcpIPAddress;
-            o.TcpSubnetMask = TcpSubnetMask;
-            o.TcpGatewayAddress = TcpGatewayAddress;
-            o.TcpMACAddress = TcpMACAddress;
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o =>
+            {
+                o.MatchMode = MatchMode;
+                o.BaseName = BaseName;
+                o.TcpIPAddress = TcpIPAddress;
+                o.TcpSubnetMask = TcpSubnetMask;
+                o.TcpGatewayAddress = TcpGatewayAddress;
+                o.TcpMACAddress = TcpMACAddress;
+            });
         }
         private void BaseMng_WiFiStatus(string BaseTag, string RouterName, string RouterPwd)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.RouterName = RouterName;
-            o.RouterPwd = RouterPwd;
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o =>
+            {
+                o.RouterName = RouterName;
+                o.RouterPwd = RouterPwd;
+            });
         }
         private void BaseMng_MultichannelStatus(string BaseTag, bool EnabledRelay, bool EnabledKeypadApplyRelay, int ChannelNumber, int Channel1, int Channel2, int Channel3, int Channel4)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.EnabledRelay = EnabledRelay;
-            o.EnabledKeypadApplyRelay = EnabledKeypadApplyRelay;
-            o.ChannelNumber = ChannelNumber;
-            o.Channel1 = Channel1;
-            o.Channel2 = Channel2;
-            o.Channel3 = Channel3;
-            o.Channel4 = Channel4;
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o =>
+            {
+                o.EnabledRelay = EnabledRelay;
+                o.EnabledKeypadApplyRelay = EnabledKeypadApplyRelay;
+                o.ChannelNumber = ChannelNumber;
+                o.Channel1 = Channel1;
+                o.Channel2 = Channel2;
+                o.Channel3 = Channel3;
+                o.Channel4 = Channel4;
+            });
         }
         private void BaseMng_EnabledHomeworkStatus(string BaseTag, int Homework)
         {
-            BasePar o = GetBaseParOfTag(BaseTag);
-            if (o == null) return;
-            o.Homework = Homework;
-            ShowBasePar(o);
+            UpdateBasePar(BaseTag, o => o.Homework = Homework);
         }
         private static decimal NumVal(NumericUpDown num, int val)
         {
