@@ -830,7 +830,7 @@ namespace ToolKit
         {
             int v;
             int.TryParse(lbl.Text, out v);
-            numEdit.Value = Math.Max(numEdit.Minimum, Math.Min(numEdit.Maximum, v));
+            numEdit.Value = NumVal(numEdit, v);
             ShowEdit(numEdit, grp, lbl);
         }
         private void ShowEditTxt(GroupBox grp, Label lbl)
