@@ -133,15 +133,15 @@ namespace Tests
             });
         }
 
-        /// <summary>Double-clicks a value label, types into the edit box that opens and presses Enter.</summary>
+        /// <summary>Double-clicks a value label, types into the edit box that opens (the number box's own text box) and presses Enter.</summary>
         public static void Edit(string label, object value)
         {
             Raise(label, "OnDoubleClick", EventArgs.Empty);
             string edit = value is int ? "numEdit" : "txtEdit";
             Ui.Run(() =>
             {
-                if (value is int) C<NumericUpDown>(edit).Value = (int)value;
-                else C<TextBox>(edit).Text = (string)value;
+                Control c = C<Control>(edit);
+                (c as TextBox ?? c.Controls.OfType<TextBox>().First()).Text = value.ToString();
             });
             Raise(edit, "OnKeyDown", new KeyEventArgs(Keys.Enter));
         }

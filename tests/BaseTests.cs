@@ -86,7 +86,9 @@ namespace Tests
             Assert.Equal("Channel (double-click to edit)", Text("grpBaseChannel"));
             App.Edit("lblBaseChannel", 12);
             Ui.Wait(() => Text("lblBaseChannel") == "12", "the new channel");
-            Assert.Equal(12, Device.Bases[1].Channel);
+            App.Edit("lblBaseChannel", 13);
+            Ui.Wait(() => Text("lblBaseChannel") == "13", "the channel typed next");
+            Assert.Equal(13, Device.Bases[1].Channel);
         }
 
         [Fact]

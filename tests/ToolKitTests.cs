@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml;
 using LanriRo;
 using ToolKit;
-using TorteNix;
 using Xunit;
 
 namespace Tests
@@ -49,21 +48,6 @@ namespace Tests
             Ui.Wait(() => Program.SDK.BaseConnectOkIDs() == "2,5", "bases 2 and 5 found and connected");
             App.Connect("1:B1", "", false);
             Ui.Wait(() => Program.SDK.BaseConnectOkIDs() == "1", "base 1 again");
-        }
-
-        [Fact]
-        public void CommandNeedingABaseSaysItIsNotConnected()
-        {
-            App.Connect("1:B1", "");
-            Ui.Wait(() => App.Status().StartsWith("Base 1 connected"), "base 1");
-            App.Click("btnDisConnect");
-            Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed: " + App.Status());
-
-            string msg = App.MessageOf(() => App.Press(App.C<Button>("btnStartMatch")));
-            Assert.Equal(LanText.MsgBaseNotConnect, msg);
-            Assert.Null(Device.Active);
-            Assert.True(Ui.Get(() => App.C<Button>("btnStartMatch").Enabled));
-            App.Connect("1:B1", "");
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace ToolKit
         {
             BasePar o = GetBaseValShow();
             if (o == null || lbl == null) return;
-            int v = (int)numEdit.Value;
+            int v = (int)NumVal(numEdit, int.TryParse(numEdit.Text, out v) ? v : (int)numEdit.Value);   // Mono 下键入的数字不一定已写入 Value
             string t = txtEdit.Text.Trim();
             if (lbl == lblBaseID) Program.SDK.BaseMng.SetConfig(o.BaseID, v, o.BaseChannel, o.KeyIDMin, o.KeyIDMax, o.RFPower);
             else if (lbl == lblBaseChannel) Program.SDK.BaseMng.SetConfig(o.BaseID, o.BaseID, v, o.KeyIDMin, o.KeyIDMax, o.RFPower);
