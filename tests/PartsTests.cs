@@ -20,6 +20,7 @@ namespace Tests
             {
                 domain.DoCallBack(RoundTrip);
                 Assert.Equal("Choices,4", domain.GetData("Reply"));
+                Assert.Equal("SecurityException", domain.GetData("Delegate"));
             }
             finally
             {
@@ -41,6 +42,9 @@ namespace Tests
             p.Pa["ChoicesCount"] = 4;
             Param back = MyService.DeserializeObj<Param>((string)MyService.GetService(name).Request(p).Pa["Echo"]);
             AppDomain.CurrentDomain.SetData("Reply", back.Pa["StartVote"] + "," + back.Pa["ChoicesCount"]);
+            p.Pa["Callback"] = new Action(Console.WriteLine);   // a delegate is no type of a request
+            try { MyService.GetService(name).Request(p); }
+            catch (Exception ex) { AppDomain.CurrentDomain.SetData("Delegate", ex.GetType().Name); }
             MyService.CloseService();
         }
 

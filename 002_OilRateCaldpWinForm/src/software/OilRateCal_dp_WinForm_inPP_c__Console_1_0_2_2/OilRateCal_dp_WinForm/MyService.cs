@@ -57,7 +57,7 @@ namespace ProService
                 System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider server = new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
                 System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider client = new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider();
 
-                server.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+                server.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
                 // 为所有用户创建匿名 SID。
                 System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
