@@ -190,6 +190,10 @@ namespace Tests
                 App.ChooseFile(() => App.Press(App.C<Button>("btnImportBase")), file);
                 Ui.Wait(() => b.Channel == 1 && b.MatchCode == "55554444", "the backup restored");
                 Assert.Equal(LanText.BaseRestoeSuccess, Text("txtBackupMsg"));
+                BaseManage mng = Program.SDK.BaseMng;
+                App.ChooseFile(() => { Program.SDK.BaseMng = null; App.Press(App.C<Button>("btnImportBase")); }, file);   // a command that fails
+                Ui.Run(() => Program.SDK.BaseMng = mng);
+                Assert.StartsWith("System.NullReferenceException", Text("txtBackupMsg"));
 
                 App.MessageOf(() => App.Press(App.C<Button>("btnRestoreBase")), "Yes");
                 Ui.Wait(() => b.MatchCode == b.HSerial.Substring(b.HSerial.Length - 8), "the code from the serial");

@@ -470,10 +470,10 @@ namespace ToolKit
 
                     //channel num key_Num_Min key_Num_Max rf_power
                     Program.SDK.BaseMng.SetConfig(baseid, bpb.BaseID, bpb.BaseChannel, bpb.KeyIDMin, bpb.KeyIDMax, bpb.RFPower);
+                    ShowBaseBackupInfo(2, "");
                 }
                 catch (Exception ex) { ShowBaseBackupInfo(0, ex.ToString()); }
                 btnImportBase.Enabled = true;
-                ShowBaseBackupInfo(2, "");
             }
             catch (Exception ex) { ShowBaseBackupInfo(0, ex.ToString()); }
         }
