@@ -10,11 +10,11 @@ namespace Install
         {
             string keystr = string.Empty;
             softName = sName;
-            GetRegistData(Registry.Users, ref keystr);
+            DeleteAddinKeys(Registry.Users, ref keystr);
             return 0;
         }
 
-        private static void GetRegistData(RegistryKey pKey, ref string registData)
+        private static void DeleteAddinKeys(RegistryKey pKey, ref string registData)
         {
             List<RegistryKey> l = new List<RegistryKey>();
             RegistryKey KeyNew = null;

@@ -91,7 +91,7 @@ namespace ToolKit
 
         private void btnStartTest_Click(object sender, EventArgs e)
         {
-            if (Program.FmMain.IsNotConnetMsg(true, true)) return;
+            if (Program.FmMain.IsNotConnectMsg(true, true)) return;
             Program.FmMain.StopMainCmd();
             dgvKeypadTest.Rows.Clear();
             Program.SDK.HardTest.Start();

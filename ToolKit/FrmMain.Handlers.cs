@@ -175,7 +175,7 @@ namespace ToolKit
         #region "手持机应用定制/查询"
         private void btnKeypadWrite_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, true)) return;
+            if (IsNotConnectMsg(true, true)) return;
             if (!tmrReadWriteKey.Enabled)
             {
                 lblKeypadIDRead.Text = "";
@@ -229,7 +229,7 @@ namespace ToolKit
 
         private void btnKeypadWriteStart_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, true)) return;
+            if (IsNotConnectMsg(true, true)) return;
             StartKeypadReadWrite(1);
             btnKeypadWriteStop.Focus();
         }
@@ -246,7 +246,7 @@ namespace ToolKit
         }
         private void btnKeypadRead_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, true)) return;
+            if (IsNotConnectMsg(true, true)) return;
             if (!tmrReadWriteKey.Enabled) ClearKeypadInfo();
             Program.SDK.KeyMng.GetModelInfo();
             Program.SDK.KeyMng.GetConfig();
@@ -254,7 +254,7 @@ namespace ToolKit
 
         private void btnKeypadReadStart_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, true)) return;
+            if (IsNotConnectMsg(true, true)) return;
             ClearKeypadInfo();
             StartKeypadReadWrite(2);
             btnKeypadReadStop.Focus();
@@ -268,7 +268,7 @@ namespace ToolKit
 
         private void btnKeypadPowerOff_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, true)) return;
+            if (IsNotConnectMsg(true, true)) return;
             Program.SDK.KeyMng.RemoteOff(0);
         }
         #endregion
@@ -309,7 +309,7 @@ namespace ToolKit
 
         private void btnStartMatch_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, false)) return;
+            if (IsNotConnectMsg(true, false)) return;
             StartMatch(true);
             btnStopMatch.Focus();
         }
@@ -341,7 +341,7 @@ namespace ToolKit
         }
         private void btnExportBase_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, false))
+            if (IsNotConnectMsg(true, false))
             {
                 return;
             }
@@ -408,7 +408,7 @@ namespace ToolKit
 
         private void btnImportBase_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, false)) return;
+            if (IsNotConnectMsg(true, false)) return;
             if (!rbtConnectUSB.Checked)
             {
                 MessageBox.Show(LanText.BaseBackupNeedUSBConnect);
@@ -504,7 +504,7 @@ namespace ToolKit
 
         private void btnSetMatchCode_Click(object sender, EventArgs e)
         {
-            if (IsNotConnetMsg(true, false)) return;
+            if (IsNotConnectMsg(true, false)) return;
 
         }
         #endregion

@@ -288,7 +288,7 @@ namespace ToolKit
         /// </summary>
         /// <param name="BaseUsedByApp">引用程序的工作目录+应用程序主程序名称+进程ID</param>
         /// <param name="isReTry">是否要重试连接</param>
-        private void SDK_OnBeforReTryConnecEvt(string BaseUsedByApp, out bool isReTry)
+        private void SDK_OnBeforeReTryConnectEvt(string BaseUsedByApp, out bool isReTry)
         {
             isReTry = MessageBox.Show(LanText.BaseUsedByApp + "\r\n" + BaseUsedByApp, "", MessageBoxButtons.RetryCancel) == DialogResult.Retry;
         }
@@ -664,20 +664,20 @@ namespace ToolKit
             if (!btnStartMatch.Enabled)
                 StartMatch(false);
         }
-        public  bool IsNotConnetMsg( bool showMsg=true,bool beAllBase=false)
+        public  bool IsNotConnectMsg( bool showMsg=true,bool beAllBase=false)
         {
-            bool IsNoConnet = false;
+            bool IsNoConnect = false;
             if (beAllBase)
-                IsNoConnet = this.DicBaseConnectOK.Count < 1;
+                IsNoConnect = this.DicBaseConnectOK.Count < 1;
             else
-                IsNoConnet = !grpBaseID.Enabled;
-            if (IsNoConnet)
+                IsNoConnect = !grpBaseID.Enabled;
+            if (IsNoConnect)
             {
                 StopCmd("");
                 if(showMsg)
                     MessageBox.Show(LanText.MsgBaseNotConnect);
             }
-            return IsNoConnet;
+            return IsNoConnect;
         }
        
        
@@ -715,7 +715,7 @@ namespace ToolKit
             tmrReConnect.Tick += new EventHandler(TmrReConnect_Tick);
             Program.SDK.OnBaseConnect += SDK_OnBaseConnect;
             Program.SDK.OnReTryConnectEvt += SDK_OnReTryConnectEvt;
-            Program.SDK.OnBeforReTryConnecEvt += SDK_OnBeforReTryConnecEvt;
+            Program.SDK.OnBeforeReTryConnectEvt += SDK_OnBeforeReTryConnectEvt;
             Program.SDK.BaseMng.MatchStatus += BaseMng_MatchStatus;
             Program.SDK.BaseMng.MatchStatusEx += BaseMng_MatchStatusEx;
             Program.SDK.BaseMng.MatchStatusPwd += BaseMng_MatchStatusPwd;
@@ -817,7 +817,7 @@ namespace ToolKit
         /// </summary>
         private void ShowEdit(Control edit, GroupBox grp, Label lbl)
         {
-            if (IsNotConnetMsg()) return;
+            if (IsNotConnectMsg()) return;
             grp.Controls.Add(edit);
             edit.Tag = lbl;
             edit.Location = new System.Drawing.Point(lbl.Left + (lbl.Width - edit.Width) / 2, lbl.Top + (lbl.Height - edit.Height) / 2);

@@ -16,7 +16,7 @@ namespace LanriRo
     /// <summary>
     /// 重连之前的事件，BaseUsedByApp：正在使用基座的应用程序
     /// </summary>
-    public delegate void BeforReTryConnecEvt(string BaseUsedByApp, out bool isReTry);
+    public delegate void BeforeReTryConnectEvt(string BaseUsedByApp, out bool isReTry);
     /// <summary>
     /// 遥控器按键数据事件
     /// </summary>

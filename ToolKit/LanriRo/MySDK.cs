@@ -42,19 +42,19 @@ namespace LanriRo
             }
         }
 
-        private BeforReTryConnecEvt OnBeforReTryConnecEvt_Evt;
+        private BeforeReTryConnectEvt OnBeforeReTryConnectEvt_Evt;
         /// <summary>
         /// 在准备进行重连之前的事件，这个地方就可以获取到当前的基座是否正在被其他应用打开控制的状态了
         /// </summary>
-        public event BeforReTryConnecEvt OnBeforReTryConnecEvt
+        public event BeforeReTryConnectEvt OnBeforeReTryConnectEvt
         {
             add
             {
-                OnBeforReTryConnecEvt_Evt = (BeforReTryConnecEvt)System.Delegate.Combine(OnBeforReTryConnecEvt_Evt, value);
+                OnBeforeReTryConnectEvt_Evt = (BeforeReTryConnectEvt)System.Delegate.Combine(OnBeforeReTryConnectEvt_Evt, value);
             }
             remove
             {
-                OnBeforReTryConnecEvt_Evt = (BeforReTryConnecEvt)System.Delegate.Remove(OnBeforReTryConnecEvt_Evt, value);
+                OnBeforeReTryConnectEvt_Evt = (BeforeReTryConnectEvt)System.Delegate.Remove(OnBeforeReTryConnectEvt_Evt, value);
             }
         }
 
@@ -496,17 +496,17 @@ namespace LanriRo
 
         System.Windows.Forms.Timer TmrReTryConnect;
         System.Windows.Forms.Timer tmrConnect;
-        bool BeCehckBase = false;//确认可用基座 在连接时
-        string BaseCehck = "";
+        bool BeCheckBase = false;//确认可用基座 在连接时
+        string BaseCheck = "";
 
         private void BaseConn_BaseOnLine(int BaseID, int BaseState)
         {
             if (BaseState == -5)//基座服务断开时     -5/2025
             {
-                if (OnBeforReTryConnecEvt_Evt != null)
+                if (OnBeforeReTryConnectEvt_Evt != null)
                 {
                     bool okConnect = false;
-                    OnBeforReTryConnecEvt_Evt(BaseConn.BaseUsedByApp, out okConnect);
+                    OnBeforeReTryConnectEvt_Evt(BaseConn.BaseUsedByApp, out okConnect);
                     if (okConnect)//非其他应用获取
                     {
                         if (TmrReTryConnect == null)
@@ -522,7 +522,7 @@ namespace LanriRo
             else
             {
                 BasePar Bp;
-                if (BeCehckBase)
+                if (BeCheckBase)
                 {
                     Bp = new BasePar();
                     if (BaseID > 0)
@@ -544,16 +544,16 @@ namespace LanriRo
                         Bp.BaseID = BaseID;
                         Bp.BaseState = BaseState;
                     }
-                    else if (!BeSeatchMultiBase) DicBaseConnect.Clear();
-                    if (DicBaseCheck.Count >= MaxBaseID || (!BeSeatchMultiBase && DicBaseConnect.Count > 0))//全检测到
+                    else if (!BeSearchMultiBase) DicBaseConnect.Clear();
+                    if (DicBaseCheck.Count >= MaxBaseID || (!BeSearchMultiBase && DicBaseConnect.Count > 0))//全检测到
                     {
-                        BaseCehck = "";
+                        BaseCheck = "";
                         foreach (KeyValuePair<int, BasePar> p in DicBaseCheck)
                         {
                             if (p.Value.BaseState == 1)//基座可用
                             {
-                                if (BaseCehck.Length > 0) BaseCehck += ",";
-                                BaseCehck += p.Key;
+                                if (BaseCheck.Length > 0) BaseCheck += ",";
+                                BaseCheck += p.Key;
                             }
                         }
                         if (IsConnectCmd)
@@ -623,16 +623,16 @@ namespace LanriRo
             tmrConnect.Enabled = false;
             if (IsConnectCmd)
             {
-                if (connectMode == 1) BaseConnect(BaseCehck);//自动检测在线的基座
+                if (connectMode == 1) BaseConnect(BaseCheck);//自动检测在线的基座
                 else if (connectMode == 2)//多IP-单个连接
                 {
                     string[] Ips = BaseConn.BaseIP.Split(new char[] { ',' });
-                    if(Ips.Length>0) BaseConnectIPOne(Ips[0], BaseCehck);
+                    if(Ips.Length>0) BaseConnectIPOne(Ips[0], BaseCheck);
                 }
             }
         }
 
-        bool BeSeatchMultiBase = false;//是否搜索多基座
+        bool BeSearchMultiBase = false;//是否搜索多基座
         int connectMode = 0;//0-无连接 1USB(默认includes multi usb base)2TCP
         string connectBaseID = "";//连接的基座ID
         string connectIPAddress = "";//连接的IP
@@ -647,16 +647,16 @@ namespace LanriRo
             string str = "";
             if (baseID.Length > 0)
             {
-                BeCehckBase = false;
-                BeSeatchMultiBase = false;
+                BeCheckBase = false;
+                BeSearchMultiBase = false;
                 str = baseID;
             }
             else
             {
                 DicBaseCheck.Clear();
                 DicBaseCheck.Clear();
-                BeSeatchMultiBase = beMultiBase;
-                BeCehckBase = beMultiBase;
+                BeSearchMultiBase = beMultiBase;
+                BeCheckBase = beMultiBase;
                 if (beMultiBase) str = "1-" + MaxBaseID;
                 else str = "0";
             }
@@ -676,7 +676,7 @@ namespace LanriRo
         public void BaseConnect(string baseID, string ipAddress)
         {
             DicBaseConnect.Clear();
-            BeCehckBase = false;
+            BeCheckBase = false;
             if (BaseConn != null)
             {
                 BaseConn.BaseIP = ipAddress;
@@ -696,19 +696,19 @@ namespace LanriRo
         public void BaseConnectIPOne(string ipAddress, string baseID = "")
         {
             DicBaseConnect.Clear();
-            BeSeatchMultiBase = false;
+            BeSearchMultiBase = false;
             string str = "";
             if (BaseConn != null)
             {
                 if (baseID.Length > 0)
                 {
-                    BeCehckBase = false;
+                    BeCheckBase = false;
                     BaseConn.BaseIP = ipAddress;
                     str = baseID;
                 }
                 else
                 {
-                    BeCehckBase = true;
+                    BeCheckBase = true;
                     DicBaseCheck.Clear();
                     str = "1-" + MaxBaseID;
                     if (ipAddress.Length > 0)
