@@ -8,13 +8,12 @@ namespace Install
         static string softName = "";
         public static int ClearUserAddins(string sName)
         {
-            string keystr = string.Empty;
             softName = sName;
-            DeleteAddinKeys(Registry.Users, ref keystr);
+            DeleteAddinKeys(Registry.Users);
             return 0;
         }
 
-        private static void DeleteAddinKeys(RegistryKey pKey, ref string registData)
+        private static void DeleteAddinKeys(RegistryKey pKey)
         {
             List<RegistryKey> l = new List<RegistryKey>();
             RegistryKey KeyNew = null;

@@ -80,7 +80,7 @@ namespace ProService
 
                 rg = new MyService();
 
-                System.Runtime.Remoting.ObjRef refOnjects = System.Runtime.Remoting.RemotingServices.Marshal(rg, Ipc.ChannelName);
+                System.Runtime.Remoting.RemotingServices.Marshal(rg, Ipc.ChannelName);
             }
             catch (Exception err)
             {

@@ -41,7 +41,7 @@ namespace QuadaTix
                     int iVal1 = 0, iVal2 = 0;
                     if (i < len1) int.TryParse(arver1[i], out iVal1);
                     if (i < len2) int.TryParse(arver2[i], out iVal2);
-                    result = iVal1 - (iVal2);
+                    result = iVal1 - iVal2;
                     if (result != 0) break;
                 }
             }

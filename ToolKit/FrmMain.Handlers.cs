@@ -112,9 +112,8 @@ namespace ToolKit
         private void btnConnect_Click(object sender, EventArgs e)
         {
             StopCmd("");
-            string sids = txtConnectBaseID.Text.Trim();
             List<int> l = MyNumList.GetNumRange(txtConnectBaseID.Text, MaxBaseCount);
-            sids = string.Join(",", l);
+            string sids = string.Join(",", l);
 
             if (rbtConnectTCP.Checked)
                 if (sids.Length > 0) Program.SDK.BaseConnect(sids, txtConnectIPAddress.Text);
@@ -357,9 +356,8 @@ namespace ToolKit
                 {
                     FilerSave.FileName = tabBaseBackup.Text + "(" + o.HSerial + ")";
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string s = ex.ToString();
                     FilerSave.FileName = "Base Backup(" + o.HSerial + ")";
                 }
                     
@@ -430,7 +428,7 @@ namespace ToolKit
                 try
                 {
                     StopCmd("");
-                    int baseid = (int)o.BaseID;
+                    int baseid = o.BaseID;
                     Program.SDK.BaseMng.SetAddConfig(baseid, bpb.MatchMode, bpb.BaseName);
                     Program.Delay(100);
 
@@ -480,9 +478,7 @@ namespace ToolKit
 
         private void btnRestoreBase_Click(object sender, EventArgs e)
         {
-            DialogResult rst;
-            rst = MessageBox.Show(LanText.MsgConfirmRestoreBase, this.Text, MessageBoxButtons.YesNo);
-            if (rst != DialogResult.Yes) return;
+            if (MessageBox.Show(LanText.MsgConfirmRestoreBase, this.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
             
             BasePar o = GetBaseValShow();
             if (o == null) return;

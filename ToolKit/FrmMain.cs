@@ -394,7 +394,7 @@ namespace ToolKit
         private void BaseRadioButton_CheckedChanged(object sender, EventArgs e) {
             RadioButton rbt = sender as RadioButton;
             if (rbt.Checked) {
-                int id = (int)(sender as RadioButton).Tag;
+                int id = (int)rbt.Tag;
                 if (DicBaseConnectOK.ContainsKey(id)){ 
                     tmrDelayCmd.Start();//延时执行查询参数
                 }
@@ -545,7 +545,7 @@ namespace ToolKit
             DataGridViewRow row = null;
             foreach (DataGridViewRow r in dgvMatch.Rows) {
                 if (r.Tag.ToString() == key) {
-                    row = dgvMatch.Rows[r.Index];
+                    row = r;
                     
                     break;
                 }
@@ -589,8 +589,7 @@ namespace ToolKit
             }
             catch (Exception ex)
             {
-                string s = ex.ToString();
-                MessageBox.Show(s);
+                MessageBox.Show(ex.ToString());
             }
         }
         private void BaseMng_MatchStatus(int KeyID, int HModel, int HVer, int SVer, string HSerial)

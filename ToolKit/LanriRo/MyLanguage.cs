@@ -132,10 +132,7 @@ namespace LanriRo
                 {
                     xe = xmlDoc.SelectSingleNode(Path);
                 }
-                catch (Exception ex)
-                {
-                    string aa = ex.ToString();
-                }
+                catch { }
                 if (xe == null)
                 {
                     try

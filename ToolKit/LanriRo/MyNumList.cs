@@ -20,7 +20,6 @@ namespace LanriRo
                     string[] ks = item.Split(new char[] { '-' });
                     if (ks.Length > 1)
                     {
-                        k1 = 0; k2 = 0;
                         if (int.TryParse(ks[0], out k1))
                         {
                             if (int.TryParse(ks[1], out k2))
@@ -42,7 +41,6 @@ namespace LanriRo
                     }
                     else
                     {
-                        t = 0;
                         if (int.TryParse(item, out t))
                         {
                             if (t > 0)

@@ -654,7 +654,6 @@ namespace LanriRo
             else
             {
                 DicBaseCheck.Clear();
-                DicBaseCheck.Clear();
                 BeSearchMultiBase = beMultiBase;
                 BeCheckBase = beMultiBase;
                 if (beMultiBase) str = "1-" + MaxBaseID;
