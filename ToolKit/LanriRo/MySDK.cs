@@ -10,69 +10,25 @@ namespace LanriRo
 {
     public class MySDK
     {
-        private BaseConnectEvt OnBaseConnect_Evt;
         /// <summary>
         /// 基座插拔事件，这个地方就可以获取到基座的有无状态了
         /// </summary>
-        public event BaseConnectEvt OnBaseConnect
-        {
-            add
-            {
-                OnBaseConnect_Evt = (BaseConnectEvt)System.Delegate.Combine(OnBaseConnect_Evt, value);
-            }
-            remove
-            {
-                OnBaseConnect_Evt = (BaseConnectEvt)System.Delegate.Remove(OnBaseConnect_Evt, value);
-            }
-        }
+        public event BaseConnectEvt OnBaseConnect;
 
-        private ReTryConnectEvt OnReTryConnectEvt_Evt;
         /// <summary>
         /// 基座插拔重连事件
         /// </summary>
-        public event ReTryConnectEvt OnReTryConnectEvt
-        {
-            add
-            {
-                OnReTryConnectEvt_Evt = (ReTryConnectEvt)System.Delegate.Combine(OnReTryConnectEvt_Evt, value);
-            }
-            remove
-            {
-                OnReTryConnectEvt_Evt = (ReTryConnectEvt)System.Delegate.Remove(OnReTryConnectEvt_Evt, value);
-            }
-        }
+        public event ReTryConnectEvt OnReTryConnectEvt;
 
-        private BeforeReTryConnectEvt OnBeforeReTryConnectEvt_Evt;
         /// <summary>
         /// 在准备进行重连之前的事件，这个地方就可以获取到当前的基座是否正在被其他应用打开控制的状态了
         /// </summary>
-        public event BeforeReTryConnectEvt OnBeforeReTryConnectEvt
-        {
-            add
-            {
-                OnBeforeReTryConnectEvt_Evt = (BeforeReTryConnectEvt)System.Delegate.Combine(OnBeforeReTryConnectEvt_Evt, value);
-            }
-            remove
-            {
-                OnBeforeReTryConnectEvt_Evt = (BeforeReTryConnectEvt)System.Delegate.Remove(OnBeforeReTryConnectEvt_Evt, value);
-            }
-        }
+        public event BeforeReTryConnectEvt OnBeforeReTryConnectEvt;
 
-        private KeyVoteEvt OnKeyVoteEvt_Evt;
         /// <summary>
         /// 遥控器按键数据事件
         /// </summary>
-        public event KeyVoteEvt OnKeyVoteEvt
-        {
-            add
-            {
-                OnKeyVoteEvt_Evt = (KeyVoteEvt)System.Delegate.Combine(OnKeyVoteEvt_Evt, value);
-            }
-            remove
-            {
-                OnKeyVoteEvt_Evt = (KeyVoteEvt)System.Delegate.Remove(OnKeyVoteEvt_Evt, value);
-            }
-        }
+        public event KeyVoteEvt OnKeyVoteEvt;
 
         public TorteNix.BaseConnection BaseConn;//基座连接
         public TorteNix.BaseManage BaseMng;//基座管理
@@ -208,9 +164,9 @@ namespace LanriRo
             else
                 DicKeyData.Add(DicKey, new KeyDataC { Data = Kd, State = 1 });
 
-            if (OnKeyVoteEvt_Evt != null)
+            if (OnKeyVoteEvt != null)
             {
-                OnKeyVoteEvt_Evt(Kd);
+                OnKeyVoteEvt(Kd);
             }
         }
         private void RaiseKeyVote(string KeySN, string KeyValue, double KeyTime)
@@ -232,9 +188,9 @@ namespace LanriRo
             else
                 DicKeyData.Add(DicKey, new KeyDataC { Data = Kd, State = 1 });
 
-            if (OnKeyVoteEvt_Evt != null)
+            if (OnKeyVoteEvt != null)
             {
-                OnKeyVoteEvt_Evt(Kd);
+                OnKeyVoteEvt(Kd);
             }
         }
 
@@ -503,10 +459,10 @@ namespace LanriRo
         {
             if (BaseState == -5)//基座服务断开时     -5/2025
             {
-                if (OnBeforeReTryConnectEvt_Evt != null)
+                if (OnBeforeReTryConnectEvt != null)
                 {
                     bool okConnect = false;
-                    OnBeforeReTryConnectEvt_Evt(BaseConn.BaseUsedByApp, out okConnect);
+                    OnBeforeReTryConnectEvt(BaseConn.BaseUsedByApp, out okConnect);
                     if (okConnect)//非其他应用获取
                     {
                         if (TmrReTryConnect == null)
@@ -574,7 +530,7 @@ namespace LanriRo
                     Bp.BaseID = BaseID;
                     Bp.BaseState = BaseState;
 
-                    if (OnBaseConnect_Evt != null) OnBaseConnect_Evt(Bp);
+                    if (OnBaseConnect != null) OnBaseConnect(Bp);
 
                     //进行连接后-非指令
                     if (BaseState == -3)//断开后-清掉 -3/0
@@ -594,7 +550,7 @@ namespace LanriRo
         private void TmrReTryConnect_Tick(object sender, EventArgs e)
         {
             TmrReTryConnect.Enabled = false;
-            if (OnReTryConnectEvt_Evt != null) OnReTryConnectEvt_Evt();
+            if (OnReTryConnectEvt != null) OnReTryConnectEvt();
         }
 
         /// <summary>
