@@ -236,7 +236,10 @@ namespace ToolKit
                 Program.RunBack = false;
                 if (!this.Visible)
                 {
-                    this.Close();
+                    this.BeginInvoke(new MethodInvoker(delegate()
+                    {
+                        this.Close();
+                    }));
                     return;
                 }
             }
@@ -245,11 +248,14 @@ namespace ToolKit
                 Program.RunBack = true;
             }
             res.Pa.Add("BaseConnectOkIDs", Program.SDK.BaseConnectOkIDs());
-            if (this.DicSevRes.Count > 0)
+            lock (this.DicSevRes)
             {
-                foreach (KeyValuePair<string, object> kp in this.DicSevRes)
-                    res.Pa.Add(kp.Key,kp.Value);
-                this.DicSevRes.Clear();
+                if (this.DicSevRes.Count > 0)
+                {
+                    foreach (KeyValuePair<string, object> kp in this.DicSevRes)
+                        res.Pa.Add(kp.Key,kp.Value);
+                    this.DicSevRes.Clear();
+                }
             }
 
             if (e.Pa.ContainsKey("ShowToolKit"))
@@ -261,7 +267,7 @@ namespace ToolKit
             }
             if (e.Pa.ContainsKey("GetRequestPress"))
             {
-                Dictionary<string, string> dic = Program.SDK.GetRequestPress();
+                Dictionary<string, string> dic = (Dictionary<string, string>)this.Invoke(new Func<Dictionary<string, string>>(Program.SDK.GetRequestPress));
                 if (dic.Count > 0)
                     res.Pa.Add("GetRequestPress", ProService.MyService.SerializeObj(dic));
             }
@@ -278,7 +284,7 @@ namespace ToolKit
             }
             if (e.Pa.ContainsKey("GetKeyPress"))
             {
-                Dictionary<string, LanriRo.KeyData> dic = Program.SDK.GetKeyPress();
+                Dictionary<string, LanriRo.KeyData> dic = (Dictionary<string, LanriRo.KeyData>)this.Invoke(new Func<Dictionary<string, LanriRo.KeyData>>(Program.SDK.GetKeyPress));
                 if (dic.Count > 0)
                     res.Pa.Add("GetKeyPress", ProService.MyService.SerializeObj(dic));
             }
@@ -634,7 +640,7 @@ namespace ToolKit
         {
             if (Program.SDK.VoteStart){
                 Program.SDK.VoteStart = false;
-                this.DicSevRes.Add("VoteStop", "");
+                lock (this.DicSevRes) this.DicSevRes["VoteStop"] = "";
             }
         }        
         public void StopMainCmd() {

@@ -147,6 +147,12 @@ namespace Tests
             App.Click("btnKeypadWriteStop");
 
             Ask("StartVote", "Vote", "VoteMode", 0);
+            Ask("StartVote", "TrueFalse");
+            App.Click("btnKeypadWriteStart");
+            Assert.True(Ask("GetKeyPress", "").Pa.ContainsKey("VoteStop"));
+            App.Click("btnKeypadWriteStop");
+
+            Ask("StartVote", "Vote", "VoteMode", 0);
             App.Click("btnDisConnect");
             Ui.Wait(() => App.Status() == "Connection closed.", "the connection closed");
             Assert.True(Ask("GetKeyPress", "").Pa.ContainsKey("VoteStop"));
