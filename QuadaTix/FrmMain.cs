@@ -80,13 +80,17 @@ namespace QuadaTix
 
                 }
 
-                Process p = new Process();
-                p.StartInfo.FileName = toDir + @"Regsvr32.exe";
-                p.StartInfo.Arguments = "/s ";
-                if (!isReg) p.StartInfo.Arguments += "/u ";
-                p.StartInfo.Arguments += "\"" + fileTo.Replace("\"", "") + "\"";
+                using (Process p = new Process())
+                {
+                    p.StartInfo.FileName = toDir + @"Regsvr32.exe";
+                    p.StartInfo.Arguments = "/s ";
+                    if (!isReg) p.StartInfo.Arguments += "/u ";
+                    p.StartInfo.Arguments += "\"" + fileTo.Replace("\"", "") + "\"";
 
-                p.Start();
+                    p.Start();
+                    p.WaitForExit();
+                    if (p.ExitCode != 0) throw new Exception(p.StartInfo.FileName + " " + p.StartInfo.Arguments + " exit code: " + p.ExitCode);
+                }
 
                 retVer = "From: " + fromVer + "    To: " + toVer;
 
