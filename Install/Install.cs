@@ -22,7 +22,7 @@ namespace Install
             {
                 try
                 {
-                    KeyNew = pKey.OpenSubKey(subKey).OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Office").OpenSubKey("PowerPoint").OpenSubKey("Addins").OpenSubKey(softName);
+                    KeyNew = pKey.OpenSubKey(subKey + @"\Software\Microsoft\Office\PowerPoint\Addins\" + softName);
                 }
                 catch
                 {
@@ -30,7 +30,8 @@ namespace Install
                 }
                 if (KeyNew != null)
                 {
-                    RegistryKey subKeyNew = pKey.OpenSubKey(subKey).OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Office").OpenSubKey("PowerPoint").OpenSubKey("Addins", true);
+                    KeyNew.Close();
+                    RegistryKey subKeyNew = pKey.OpenSubKey(subKey + @"\Software\Microsoft\Office\PowerPoint\Addins", true);
                     l.Add(subKeyNew);
                 }
             }
@@ -38,6 +39,7 @@ namespace Install
             {
 
                 l[i].DeleteSubKey(softName);
+                l[i].Close();
             }
         }
 
