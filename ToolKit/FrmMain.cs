@@ -835,7 +835,7 @@ namespace ToolKit
         {
             int v;
             int.TryParse(lbl.Text, out v);
-            numEdit.Value = NumVal(numEdit, v);
+            numEdit.Text = (numEdit.Value = NumVal(numEdit, v)).ToString();   // Mono 下 Value 未变时不刷新文本，框里会留着上次键入的数字
             ShowEdit(numEdit, grp, lbl);
         }
         private void ShowEditTxt(GroupBox grp, Label lbl)

@@ -84,11 +84,16 @@ namespace Tests
             App.Raise("numEdit", "OnKeyDown", new KeyEventArgs(Keys.Escape));
             Assert.False(Ui.Get(() => App.C<NumericUpDown>("numEdit").Visible));
             Assert.Equal("Channel (double-click to edit)", Text("grpBaseChannel"));
+            App.Edit("lblBaseID", 5);
+            Ui.Wait(() => Text("lblBaseID") == "5", "base 1's new ID");
+            App.Raise("lblBaseChannel", "OnDoubleClick", EventArgs.Empty);     // the box opens with channel 1, not the 5 typed before
+            App.Raise("numEdit", "OnKeyDown", new KeyEventArgs(Keys.Enter));
+            Assert.Equal(1, Device.Bases[5].Channel);
             App.Edit("lblBaseChannel", 12);
             Ui.Wait(() => Text("lblBaseChannel") == "12", "the new channel");
             App.Edit("lblBaseChannel", 13);
             Ui.Wait(() => Text("lblBaseChannel") == "13", "the channel typed next");
-            Assert.Equal(13, Device.Bases[1].Channel);
+            Assert.Equal(13, Device.Bases[5].Channel);
         }
 
         [Fact]
